@@ -181,5 +181,21 @@ namespace RenbeTor.Utilities.Licensing.Interop
         }
     };
 
+    /// <summary>
+    /// Passed by ref to, or laid inline for, the licensing client calls; no code here reads
+    /// their fields, so none are declared.
+    /// </summary>
+    internal struct rmsLockCodeExT { }
+    internal struct CHALLENGE { }
+    internal struct VLSFeatureInfo { }
+    internal struct VLSmachineID { }
+    internal struct rmsLockSelInfoT { }
+    internal struct rmsParameterT { }
+
+    /// <summary>
+    /// The kind of file that VLSsetFileName names.
+    /// </summary>
+    internal enum VLS_FILE_TYPE { }
+
 #pragma warning restore CS8618
 }

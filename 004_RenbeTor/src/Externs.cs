@@ -1,6 +1,7 @@
 using System;
 using System.Runtime.InteropServices;
-using RenbeTor.IO.WACP.Device;
+using RenbeTor.IO.WACP;
+using static RenbeTor.IO.WACP.Device;
 
 #pragma warning disable 1591
 #pragma warning disable 1572

@@ -153,6 +153,8 @@ namespace CFileSysFamily
 		FILESYS_Response_PUT_FILE_LIST           = (int)WACP.ClassFamily.FmFILESYS << 16 | (int)WACP.ClassGenus.GnRESPONSE << 8 | (0x002 << 0),  
 
 		FILESYS_Command_WRITE_FILE               = (int)WACP.ClassFamily.FmFILESYS << 16 | (int)WACP.ClassGenus.GnCOMMAND << 8 | (0x000 << 0),  
+		FILESYS_Command_DELETE                   = (int)WACP.ClassFamily.FmFILESYS << 16 | (int)WACP.ClassGenus.GnCOMMAND << 8 | (0x001 << 0),  
+		FILESYS_Command_RENAME                   = (int)WACP.ClassFamily.FmFILESYS << 16 | (int)WACP.ClassGenus.GnCOMMAND << 8 | (0x002 << 0),  
 
 		#endregion
 	}

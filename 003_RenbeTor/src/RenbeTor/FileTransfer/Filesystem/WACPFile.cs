@@ -12,7 +12,7 @@ namespace RenbeTor.FileTransfer.Filesystem {
 		/// </summary>
 		internal static UInt32 GlobalTransferIdent = (UInt32)~DateTime.Now.GetHashCode();
 
-		internal WACPFile(DDS_FILETRANSFER.FmFILESYS.CFileSysDFileDesc fileInfo, IFolder parent, Device device)
+		internal WACPFile(CFileSysFamily.FmFILESYS.CFileSysDFileDesc fileInfo, IFolder parent, Device device)
 			: base(fileInfo, parent, device) { }
 
 		#region IFile Members

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
-using DDS_FILETRANSFER;
-using DDS_FILETRANSFER.FmFILESYS;
+using CFileSysFamily;
+using CFileSysFamily.FmFILESYS;
 
 namespace RenbeTor.FileTransfer.Filesystem
 {
@@ -28,7 +28,7 @@ namespace RenbeTor.FileTransfer.Filesystem
             var res = Transfer.WACPRequestRetryable(Device,
                 (RenbeTor.IO.WACP.WACPClassId)(Enum)WACPMessages.FILESYS_Command_RENAME, req);
 
-            if (res.Type != RenbeTor.IO.WACP.Device.RequestResult.ResponseType.Response)
+            if (res.Type != RenbeTor.IO.WACP.Device.RequestResult.ResponseType.Ack)
                 throw new System.IO.IOException("Unable to rename object.");
 
             // The local name is updated only after the device confirms, so a failed rename leaves
@@ -92,8 +92,8 @@ namespace RenbeTor.FileTransfer.Filesystem
             var res = Transfer.WACPRequestRetryable(Device,
                 (RenbeTor.IO.WACP.WACPClassId)(Enum)WACPMessages.FILESYS_Command_DELETE, req);
 
-            // Any result other than a response, after retries, is reported as a failure.
-            if (res.Type != global::RenbeTor.IO.WACP.Device.RequestResult.ResponseType.Response)
+            // Any result other than an ACK, after retries, is reported as a failure.
+            if (res.Type != global::RenbeTor.IO.WACP.Device.RequestResult.ResponseType.Ack)
                 throw new InvalidOperationException("Unable to delete " + req.PathName + ".");
         }
         public IFolder Parent

@@ -1446,7 +1446,7 @@ namespace RenbeTor.IO.WACP
 
             Device.MessageEvent replyHandler = delegate(Device sender, WACPClassId MsgClassId, DMOIB Object)
             {
-                if (Object != null && Object.ObjectClassId == new WACPClassId(ClassFamily.fcDATATRANSFER, ClassGenus.GnDEXT, CDataTransferFamily.FmDATATRANSFER.CDataTransferDExtStd.Species.SpSTANDARD))
+                if (Object != null && Object.ObjectClassId == new WACPClassId(ClassFamily.FmDATATRANSFER, ClassGenus.GnDATAEXT, CDataTransferFamily.FmDATATRANSFER.CDataTransferDExtStd.Species.SpSTANDARD))
                 {
                     CDataTransferFamily.FmDATATRANSFER.CDataTransferDExtStd data = (CDataTransferFamily.FmDATATRANSFER.CDataTransferDExtStd)Object;
                     if (data.Identifier != CDesc.Identifier)

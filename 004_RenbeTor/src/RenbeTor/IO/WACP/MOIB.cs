@@ -1,4 +1,7 @@
 using System;
+using System.ComponentModel;
+using System.Runtime.InteropServices;
+using System.Windows.Forms;
 
 namespace RenbeTor.IO.WACP
 {
@@ -312,4 +315,312 @@ namespace RenbeTor.IO.WACP
       }
    }
    #endregion
+
+   /*################################################################################*/
+   /*################################                  MOIB Class*/
+   /*################################################################################*/
+   /// <summary>
+   /// Base of every medical object: holds the class id, the version and the member values of a
+   /// MOIB, and moves them to and from the native data handles of the WACP stack.
+   /// </summary>
+   public class MOIB : IMedicalObject
+   {
+      private readonly WACPClassId classId;
+      private readonly UInt16 version;
+      private readonly object[] values;
+      private WACP_TYPE[] types;
+      private UInt16[] sizes;
+      private string[] names;
+
+      /// <summary>
+      /// Copies the class id, version and member values of a native data handle; the caller
+      /// still owns the handle and may close it right after.
+      /// </summary>
+      internal MOIB(IntPtr Ptr)
+      {
+         classId = Externs.GetClassID(Ptr);
+         version = Externs.GetDataVersion(Ptr);
+         LoadDefinition();
+         values = new object[types.Length];
+         for (UInt16 i = 0; i < values.Length; i++)
+            values[i] = Accessors.GetMember(Ptr, i);
+      }
+
+      /// <summary>
+      /// Creates a new object of a class and version, each member at its type's default.
+      /// </summary>
+      public MOIB(WACPClassId ClassId, UInt16 Version)
+      {
+         classId = ClassId;
+         version = Version;
+         LoadDefinition();
+         values = new object[types.Length];
+         for (int i = 0; i < values.Length; i++)
+            values[i] = Accessors.GetTypeDefault(types[i], sizes[i]);
+      }
+
+      /// <summary>
+      /// Copies another object; replacing a member of one does not reach the other.
+      /// </summary>
+      public MOIB(MOIB Reference)
+      {
+         classId = Reference.classId;
+         version = Reference.version;
+         types = Reference.types;
+         sizes = Reference.sizes;
+         names = Reference.names;
+         values = new object[Reference.values.Length];
+         for (int i = 0; i < values.Length; i++)
+            values[i] = Reference.values[i] is Array ? ((Array)Reference.values[i]).Clone() : Reference.values[i];
+      }
+
+      private void LoadDefinition()
+      {
+         UInt16 count = Externs.GetMemberCountExtVer(classId, version);
+         types = new WACP_TYPE[count];
+         sizes = new UInt16[count];
+         names = new string[count];
+         for (UInt16 i = 0; i < count; i++)
+         {
+            IntPtr name;
+            types[i] = Externs.GetMemberTypeExtVer(classId, version, i);
+            sizes[i] = Externs.GetMemberSizeExtVer(classId, version, i);
+            names[i] = Externs.GetXMLMemberString(classId, i, out name) ? Marshal.PtrToStringAnsi(name) : "Member" + i;
+         }
+      }
+
+      /// <summary>
+      /// The class identifier of this object.
+      /// </summary>
+      public WACPClassId ObjectClassId { get { return classId; } }
+
+      /// <summary>
+      /// The number of members of this object's class.
+      /// </summary>
+      public int MemberCount { get { return values.Length; } }
+
+      /// <summary>
+      /// Human readable name of this object's class, from its definition.
+      /// </summary>
+      public virtual string ObjectClassName
+      {
+         get
+         {
+            IntPtr name;
+            return Externs.GetXMLObjectName(classId, out name) ? Marshal.PtrToStringAnsi(name) : classId.ToString();
+         }
+      }
+
+      /// <summary>
+      /// Gets or sets a member by its position; an assignment must fit the member's type and size.
+      /// </summary>
+      public object this[int index]
+      {
+         get { return values[index]; }
+         set
+         {
+            Accessors.AssertLegalAssignment(types[index], sizes[index], value);
+            values[index] = value;
+         }
+      }
+
+      /// <summary>
+      /// Gets or sets a member by its name in the class definition.
+      /// </summary>
+      public object this[string MemberName]
+      {
+         get { return this[IndexOf(MemberName)]; }
+         set { this[IndexOf(MemberName)] = value; }
+      }
+
+      private int IndexOf(string MemberName)
+      {
+         int i = Array.IndexOf(names, MemberName);
+         if (i < 0)
+            throw new ArgumentException("No member " + MemberName + " in " + ObjectClassName + ".");
+         return i;
+      }
+
+      /// <summary>
+      /// The .Net type of a member, by its name.
+      /// </summary>
+      public Type GetMemberType(string MemberName)
+      {
+         return Accessors.GetNetType(types[IndexOf(MemberName)]);
+      }
+
+      /// <summary>
+      /// Creates a new native data handle holding this object's values; the caller closes it.
+      /// </summary>
+      internal IntPtr CreateHandle()
+      {
+         IntPtr h = Externs.CreateDataHandleExtVer(classId, version);
+         if (h == IntPtr.Zero)
+            throw new NotSupportedException("No definition for " + classId + " version " + version + ".");
+         try
+         {
+            PopulateTarget(h);
+         }
+         catch
+         {
+            Externs.CloseDataHandle(h);
+            throw;
+         }
+         return h;
+      }
+
+      /// <summary>
+      /// Writes this object's values into an existing native data handle.
+      /// </summary>
+      internal void PopulateTarget(IntPtr Target)
+      {
+         for (UInt16 i = 0; i < values.Length; i++)
+            Accessors.SetMember(Target, i, values[i]);
+      }
+
+      /// <summary>
+      /// The ClassId attributes of a message class.
+      /// </summary>
+      public static ClassIdAttribute[] GetClassIds(Type ClassType)
+      {
+         return (ClassIdAttribute[])ClassType.GetCustomAttributes(typeof(ClassIdAttribute), false);
+      }
+
+      /// <summary>
+      /// Copies objects into an array of DMOIB.
+      /// </summary>
+      public static DMOIB[] ToDMOIBArray(MOIB[] Items)
+      {
+         if (Items == null)
+            return null;
+         DMOIB[] result = new DMOIB[Items.Length];
+         for (int i = 0; i < Items.Length; i++)
+            result[i] = Items[i] == null ? null : new DMOIB(Items[i]);
+         return result;
+      }
+
+      /// <summary>
+      /// The 16 bytes of a GUID, as the rendezvous members and SetRndzGuid hold it.
+      /// </summary>
+      public static byte[] FromGuid(Guid guid)
+      {
+         return guid.ToByteArray();
+      }
+
+      /// <summary>
+      /// Reads a serialized object from a native buffer.
+      /// </summary>
+      /// <param name="buffer">The serialized object, its header included.</param>
+      /// <param name="EnableObjectPromotion">Kept for callers; a DMOIB is returned either way.</param>
+      public static DMOIB CreateFromPointer(IntPtr buffer, bool EnableObjectPromotion)
+      {
+         IntPtr h = Externs.GetDataHandleExt(buffer, false, false);
+         if (h == IntPtr.Zero)
+            throw new ArgumentException("The buffer does not hold a known object.");
+         try
+         {
+            return new DMOIB(h);
+         }
+         finally
+         {
+            Externs.CloseDataHandle(h);
+         }
+      }
+
+      /// <summary>
+      /// The CRC of the member data of a serialized object, from its header.
+      /// </summary>
+      public static short PtrSerializedCRC(IntPtr buffer)
+      {
+         return System.Net.IPAddress.NetworkToHostOrder(Marshal.ReadInt16(buffer, 6));
+      }
+
+      /// <summary>
+      /// The object serialized as the stack sends it, header included.
+      /// </summary>
+      public byte[] Serialize()
+      {
+         IntPtr h = CreateHandle();
+         try
+         {
+            IntPtr data;
+            UInt32 size;
+            if (!Externs.SerializeDataHandle(h, out data, out size))
+               throw new InvalidOperationException("Unable to serialize " + ObjectClassName + ".");
+            byte[] result = new byte[size];
+            Marshal.Copy(data, result, 0, (int)size);
+            Externs.DeleteSerializedData(data);
+            return result;
+         }
+         finally
+         {
+            Externs.CloseDataHandle(h);
+         }
+      }
+
+      /// <summary>
+      /// The object as XML text.
+      /// </summary>
+      public string SerializeToXML()
+      {
+         IntPtr h = CreateHandle();
+         try
+         {
+            IntPtr data;
+            UInt32 size;
+            if (!Externs.SerializeXMLDataHandleW(h, out data, out size))
+               throw new InvalidOperationException("Unable to serialize " + ObjectClassName + ".");
+            string result = Marshal.PtrToStringUni(data, (int)size);
+            Externs.DeleteSerializedXMLData(data);
+            return result;
+         }
+         finally
+         {
+            Externs.CloseDataHandle(h);
+         }
+      }
+
+      /// <summary>
+      /// Shows the object in a window with a property grid.
+      /// </summary>
+      [Obsolete("This function is for troubleshooting and debugging only.")]
+      public void ShowDialog()
+      {
+         using (Form form = new Form())
+         {
+            PropertyGrid grid = new PropertyGrid();
+            grid.Dock = DockStyle.Fill;
+            grid.SelectedObject = this;
+            form.Text = ObjectClassName;
+            form.Controls.Add(grid);
+            form.ShowDialog();
+         }
+      }
+
+      #region ICustomTypeDescriptor
+      AttributeCollection ICustomTypeDescriptor.GetAttributes() { return TypeDescriptor.GetAttributes(this, true); }
+      string ICustomTypeDescriptor.GetClassName() { return ObjectClassName; }
+      string ICustomTypeDescriptor.GetComponentName() { return null; }
+      TypeConverter ICustomTypeDescriptor.GetConverter() { return TypeDescriptor.GetConverter(this, true); }
+      EventDescriptor ICustomTypeDescriptor.GetDefaultEvent() { return null; }
+      PropertyDescriptor ICustomTypeDescriptor.GetDefaultProperty() { return null; }
+      object ICustomTypeDescriptor.GetEditor(Type editorBaseType) { return TypeDescriptor.GetEditor(this, editorBaseType, true); }
+      EventDescriptorCollection ICustomTypeDescriptor.GetEvents() { return EventDescriptorCollection.Empty; }
+      EventDescriptorCollection ICustomTypeDescriptor.GetEvents(Attribute[] attributes) { return EventDescriptorCollection.Empty; }
+      PropertyDescriptorCollection ICustomTypeDescriptor.GetProperties() { return ((ICustomTypeDescriptor)this).GetProperties(null); }
+      object ICustomTypeDescriptor.GetPropertyOwner(PropertyDescriptor pd) { return this; }
+
+      /// <summary>
+      /// The class id, then one property per member.
+      /// </summary>
+      PropertyDescriptorCollection ICustomTypeDescriptor.GetProperties(Attribute[] attributes)
+      {
+         PropertyDescriptor[] props = new PropertyDescriptor[names.Length + 1];
+         props[0] = new MOIBClassDescriptor(this);
+         for (int i = 0; i < names.Length; i++)
+            props[i + 1] = new MOIBPropertyDescriptor(this, names[i]);
+         return new PropertyDescriptorCollection(props);
+      }
+      #endregion
+   }
 }

@@ -1,4 +1,3 @@
-using RenbeTor.IO.WACP.Device;
 
 namespace RenbeTor.IO.WACP
 {

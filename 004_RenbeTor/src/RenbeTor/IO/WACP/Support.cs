@@ -155,7 +155,7 @@ namespace RenbeTor.IO.WACP
         public static void SetGuid(System.Guid guid)
         {
             // Converted through MOIB.FromGuid before it is handed to the native rendezvous setter.
-            RenbeTor.IO.WACP.Externs.SetRndzGuid(MOIB.FromGuid(guid));
+            Externs.SetRndzGuid(MOIB.FromGuid(guid));
         }
     }
 

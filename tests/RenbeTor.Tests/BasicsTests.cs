@@ -1,0 +1,116 @@
+using System;
+using System.Threading;
+using System.Windows.Forms;
+using RenbeTor.IO.WACP;
+using RenbeTor.Licensing.Common;
+using RenbeTor.Licensing.Common.Data;
+using RenbeTor.Utilities.Reflection;
+using Xunit;
+
+namespace RenbeTor.Tests
+{
+    /// <summary>Jobs that need no stand-in: class ids, Worker, WatchDog, the licensing parts.</summary>
+    public class BasicsTests
+    {
+        [Fact]
+        public void ClassIdsPackConvertCompareAndDescribe()
+        {
+            var id = new WACPClassId(ClassFamily.FmCONNECTION, ClassGenus.GnREQUEST, 1);
+            Assert.Equal(0x1E0B01, (int)id);
+            Assert.Equal(id, (WACPClassId)DDS_WACP_CDLL.WACPMessages.CONNECTION_Request_GETCONNLIST);
+            Assert.True(id.Equals((Enum)DDS_WACP_CDLL.WACPMessages.CONNECTION_Request_GETCONNLIST));
+            var negative = new WACPClassId(0xFFFF0102u);
+            Assert.Equal((ClassFamily)0xFFFF, negative.Family);
+            Assert.True(negative.AsInt < 0);
+            Assert.True(id.CompareTo(new WACPClassId(0x1E0B00)) > 0);
+            Assert.Equal("FmCONNECTION/GnREQUEST/1 (0x001E0B01)", id.ToString());
+            Assert.Equal((ushort)0x0B01, ((IConvertible)id).ToUInt16(null));
+
+            var genus = new ClassIdDescription(id, ClassIdDescription.MatchMode.Family | ClassIdDescription.MatchMode.Genus);
+            Assert.True(genus.Matches(new WACPClassId(0x1E0B07)));
+            Assert.False(genus.Matches(new WACPClassId(0x1E0F01)));
+            Assert.Equal("FmCONNECTION/GnREQUEST/*", genus.ToString());
+            var all = new ClassIdDescription(id, ClassIdDescription.MatchMode.All);
+            Assert.EndsWith(" - CONNECTION_Request_GETCONNLIST", all.ToString());
+            Assert.NotEqual(all, genus);
+            Assert.Equal(all, new ClassIdDescription(id, ClassIdDescription.MatchMode.All));
+            Assert.False(ClassIdDescription.None.Matches(id));
+            Assert.Equal(id, Support.GetAllMessages()["CONNECTION_Request_GETCONNLIST"]);
+        }
+
+        [Fact]
+        public void WorkerRunsQueuedWorkAndReplacesByKey()
+        {
+            using (var worker = new Worker())
+            {
+                var gate = new ManualResetEvent(false);
+                var ran = "";
+                worker.Queue(() => gate.WaitOne());
+                object key = new object();
+                WaitHandle replaced = worker.Queue(() => ran += "a", key);
+                WaitHandle kept = worker.Queue(() => ran += "b", key);
+                WaitHandle withArgs = worker.Queue(new Action<string>(s => ran += s), "c");
+                gate.Set();
+                Assert.True(WaitHandle.WaitAll(new[] { kept, withArgs }, 5000));
+                Assert.False(replaced.WaitOne(100));
+                Assert.Equal("bc", ran);
+            }
+        }
+
+        [Fact]
+        public void WatchDogBarksUnlessPetted()
+        {
+            using (var dog = new WatchDog())
+            {
+                int barks = 0;
+                dog.Bark += () => barks++;
+                dog.Start(TimeSpan.FromMilliseconds(300));
+                for (int i = 0; i < 4; i++) { Thread.Sleep(150); dog.Pet(); }
+                Assert.False(dog.Triggered);
+                Assert.True(dog.WaitOne(2000));
+                Assert.True(dog.Triggered);
+                Assert.Equal(1, barks);
+
+                dog.Reset();
+                dog.Start(TimeSpan.FromMilliseconds(200));
+                dog.Stop();
+                Assert.False(dog.WaitOne(400));
+                dog.Set();
+                Assert.True(dog.WaitOne(0));
+                Assert.False(dog.Triggered);
+            }
+        }
+
+        [Fact]
+        public void AssemblyLoaderFindsLoadedAndFolderTypes()
+        {
+            Assert.Equal(typeof(WACPStack), AssemblyLoader.GetType("RenbeTor.IO.WACP.WACPStack"));
+            Type installer = AssemblyLoader.GetType("MOIBCodeGenerator.RegisterDll");
+            Assert.NotNull(installer);
+            Assert.Equal("MOIBCodeGenerator", installer.Assembly.GetName().Name);
+            Assert.Null(AssemblyLoader.GetType("No.Such.Type"));
+        }
+
+        [Fact]
+        public void ProtectedFeatureIdsAndDescriptions()
+        {
+            var guid = Guid.NewGuid();
+            Assert.Equal(guid, new ProtectedFeatureAttribute(guid).FeatureId);
+            var byString = new ProtectedFeatureAttribute(guid.ToString("B"));
+            Assert.Equal(guid, byString.FeatureId);
+            Assert.Equal("ProtectedFeatureAttribute", byString.Description);
+            Assert.Equal("Export", new ProtectedFeatureAttribute(guid.ToString(), "Export").Description);
+            Assert.Throws<FormatException>(() => new ProtectedFeatureAttribute("not-a-guid"));
+        }
+
+        [Fact]
+        public void FeatureNeverExpiresOnlyWithoutEndOrTrial()
+        {
+            var feature = new FeatureInfo { FeatureValidityEndDate = DateTime.MaxValue };
+            Assert.True(feature.NeverExpires);
+            feature.TrialDuration = TimeSpan.FromDays(30);
+            Assert.False(feature.NeverExpires);
+            Assert.False(new FeatureInfo { FeatureValidityEndDate = DateTime.Today }.NeverExpires);
+        }
+    }
+}

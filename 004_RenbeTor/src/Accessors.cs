@@ -68,7 +68,7 @@ internal static class Accessors
             _time = Marshal.AllocHGlobal(value.Length * size);
             // Copy the objects into structures
             for(int i = 0; i < value.Length; i++)
-                Marshal.StructureToPtr(FromDateTime(value[i]), (IntPtr)((int)_time + (i * size)), false);
+                Marshal.StructureToPtr(FromDateTime(value[i]), _time + (i * size), false);
             try
             {
                 // Assign the memory pointer
@@ -98,10 +98,9 @@ internal static class Accessors
         int seg_size = Marshal.SizeOf(typeof(Externs.MOIB_TIME));
         for(int i = 0; i < size; i++)
         {
-            // Each record's address is worked out by casting the pointer to int, which truncates
-            // addresses above 32 bits in a 64-bit process. With an 8-byte record, element 3 is
-            // read at base + 24.
-            Externs.MOIB_TIME time = (Externs.MOIB_TIME)Marshal.PtrToStructure((IntPtr)((int)_time + (i * seg_size)), typeof(Externs.MOIB_TIME));
+            // Each record's address is worked out on the whole pointer. With an 8-byte record,
+            // element 3 is read at base + 24.
+            Externs.MOIB_TIME time = (Externs.MOIB_TIME)Marshal.PtrToStructure(_time + (i * seg_size), typeof(Externs.MOIB_TIME));
             _array[i] = ToDateTime(time);
         }
         return _array;

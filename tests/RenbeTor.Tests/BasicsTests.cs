@@ -63,12 +63,14 @@ namespace RenbeTor.Tests
             using (var dog = new WatchDog())
             {
                 int barks = 0;
-                dog.Bark += () => barks++;
+                var barked = new ManualResetEvent(false);
+                dog.Bark += () => { barks++; barked.Set(); };
                 dog.Start(TimeSpan.FromMilliseconds(300));
                 for (int i = 0; i < 4; i++) { Thread.Sleep(150); dog.Pet(); }
                 Assert.False(dog.Triggered);
                 Assert.True(dog.WaitOne(2000));
                 Assert.True(dog.Triggered);
+                Assert.True(barked.WaitOne(2000));
                 Assert.Equal(1, barks);
 
                 dog.Reset();

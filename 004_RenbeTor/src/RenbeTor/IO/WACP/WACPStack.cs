@@ -26,7 +26,7 @@ namespace RenbeTor.IO.WACP
 	/// </c:code>
 	[Serializable]
 	[System.Security.Permissions.SecurityPermission(System.Security.Permissions.SecurityAction.Demand, UnmanagedCode = true)]
-	public class WACPStack : IDeviceStack
+	public class WACPStack : IDeviceStack, IDisposable
 	{
 		private readonly List<Transport> transports = new List<Transport>();
 

@@ -55,6 +55,7 @@ static class Program
     static string bypassed;
     static readonly ManualResetEvent finished = new ManualResetEvent(false);
     static readonly List<Timer> timers = new List<Timer>();
+    static Timer bypassTimer;
 
     static int Main(string[] args)
     {
@@ -143,16 +144,18 @@ static class Program
                 pc.Ack(msg, obj);
                 bypassed = name;
                 if (terminateBypassAfter >= 0)
-                    timers.Add(new Timer(delegate
+                    bypassTimer = new Timer(delegate
                     {
                         lock (transfers) bypassed = null;
                         pc.Send(ConnMessages.CONNECTION_Command_BYPASSTERMINATED, null);
-                    }, null, terminateBypassAfter, Timeout.Infinite));
+                    }, null, terminateBypassAfter, Timeout.Infinite);
                 return true;
             }
             if (Is(msg, ConnMessages.CONNECTION_Command_ENDBYPASS))
             {
                 bypassed = null;
+                if (bypassTimer != null)
+                    bypassTimer.Dispose();
                 return true;
             }
             if (obj == null)

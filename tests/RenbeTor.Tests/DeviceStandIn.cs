@@ -96,3 +96,54 @@ namespace RenbeTor.Tests
         }
     }
 }
+
+namespace RenbeTor.Tests
+{
+    /// <summary>A stack with a TCP transport on loopback and the device stand-in connected to it.</summary>
+    sealed class Connection : IDisposable
+    {
+        public readonly WACPStack Stack = new WACPStack();
+        public readonly StackEvents Events;
+        public readonly DeviceStandIn Stand;
+        public readonly Device Device;
+
+        public Connection(string deviceArgs)
+        {
+            int port = DeviceStandIn.FreePort();
+            Events = new StackEvents(Stack);
+            Stack.AddTransport(new TCPTransport(new IPEndPoint(IPAddress.Loopback, port)));
+            Stand = new DeviceStandIn("--connect ETHERNET TCP:127.0.0.1:" + port + " " + deviceArgs);
+            Device = StackEvents.Next(Events.Connected);
+        }
+
+        public void Dispose()
+        {
+            Stack.Dispose();
+            Stand.Dispose();
+        }
+    }
+
+    /// <summary>Two stacks of this process connected over UDP on loopback: A's device is B, B's is A.</summary>
+    sealed class Pair : IDisposable
+    {
+        public readonly WACPStack A = new WACPStack(), B = new WACPStack();
+        public readonly Device AtA, AtB;
+
+        public Pair()
+        {
+            int port = DeviceStandIn.FreePort();
+            var a = new StackEvents(A);
+            var b = new StackEvents(B);
+            A.AddTransport(new UDPTransport(new IPEndPoint(IPAddress.Loopback, port)));
+            Assert.True(UDPTransport.Connect(B, new IPEndPoint(IPAddress.Loopback, port)));
+            AtA = StackEvents.Next(a.Connected);
+            AtB = StackEvents.Next(b.Connected);
+        }
+
+        public void Dispose()
+        {
+            B.Dispose();
+            A.Dispose();
+        }
+    }
+}

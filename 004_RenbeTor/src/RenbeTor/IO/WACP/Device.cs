@@ -1576,7 +1576,7 @@ namespace RenbeTor.IO.WACP
                         throw new ArgumentException(pErr.Description);
                     }
                 }
-                catch
+                catch (NullReferenceException)
                 {
                 }
 
@@ -1643,7 +1643,7 @@ namespace RenbeTor.IO.WACP
                         throw new ArgumentException(pErr.Description);
                     }
                 }
-                catch
+                catch (NullReferenceException)
                 {
                 }
 
@@ -1699,7 +1699,7 @@ namespace RenbeTor.IO.WACP
                     break;
                 }
 
-            } while (param.SeqNumber < CDesc.TotalDataSize);
+            } while (param.SeqNumber <= CDesc.TotalDataSize);
 
             param.Data = new byte[] { };
 

@@ -54,7 +54,12 @@ namespace RenbeTor.Tests
 
         public void Signal(string signal)
         {
-            Process.Start("kill", "-" + signal + " " + Process.Id).WaitForExit();
+            var kill = new ProcessStartInfo("kill", "-" + signal + " " + Process.Id) { UseShellExecute = false, RedirectStandardError = true };
+            using (Process p = Process.Start(kill))
+            {
+                p.StandardError.ReadToEnd();
+                p.WaitForExit();
+            }
         }
 
         public void Dispose()

@@ -693,7 +693,9 @@ namespace RenbeTor.IO.WACP
 		{
             lock (StateLockObject)
             {
-                state = ConnectStates.Polling;
+                // A stopped transport stays stopped when its device goes afterwards.
+                if (state != ConnectStates.Shutdown)
+                    state = ConnectStates.Polling;
                 // Clearing the handle means a later connect event for the old handle no longer
                 // matches.
                 connectedDevicePtr = IntPtr.Zero;

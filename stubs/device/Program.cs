@@ -2,7 +2,7 @@
 // itself (WACPStack, Device and the message classes) that answers a PC as a device does.
 //
 // Usage: mono Device.exe (--connect | --listen) TYPE CONNECTION [options]
-//   --connect TYPE CONNECTION   where the PC is, e.g. ETHERNET TCP:127.0.0.1:2810, or USB ""
+//   --connect TYPE CONNECTION   where the PC is, e.g. ETHERNET TCP:127.0.0.1:2810, or USB "" (tried for 30 s)
 //   --listen TYPE CONNECTION    where to wait for the PC, e.g. ETHERNET UDP:127.0.0.1:2811, SERIAL COM3
 //                               (TYPE is an Externs.STACK_TYPE name; folder sockets need WACP_DEVICE_DIR)
 //   --guid GUID                 this device's rendezvous GUID
@@ -95,6 +95,12 @@ static class Program
         IntPtr hStack = (IntPtr)typeof(WACPStack).GetField("hStack", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(stack);
         int stackType = (int)Enum.Parse(typeof(Externs_STACK_TYPE), type);
         IntPtr h = mode == "--connect" ? Connect(hStack, 5000, stackType, connection) : Listen(hStack, 5000, stackType, connection);
+        // A device keeps trying to reach its PC for a while, as a PC may start after it.
+        for (int tries = 0; h == IntPtr.Zero && mode == "--connect" && tries < 60; tries++)
+        {
+            Thread.Sleep(500);
+            h = Connect(hStack, 5000, stackType, connection);
+        }
         if (h == IntPtr.Zero)
         {
             Console.Error.WriteLine("unable to " + mode.Substring(2) + " on " + type + " " + connection);

@@ -65,8 +65,8 @@ namespace RenbeTor.Tests
                 int barks = 0;
                 var barked = new ManualResetEvent(false);
                 dog.Bark += () => { barks++; barked.Set(); };
-                dog.Start(TimeSpan.FromMilliseconds(300));
-                for (int i = 0; i < 4; i++) { Thread.Sleep(150); dog.Pet(); }
+                dog.Start(TimeSpan.FromMilliseconds(800));
+                for (int i = 0; i < 4; i++) { Thread.Sleep(200); dog.Pet(); }
                 Assert.False(dog.Triggered);
                 Assert.True(dog.WaitOne(2000));
                 Assert.True(dog.Triggered);

@@ -111,11 +111,9 @@ namespace RenbeTor.Tests
                     Assert.Throws<InvalidOperationException>(() => t.Stop());
                 }
             }
-        }
 
-        [Fact]
-        public void LocalDeviceTransportOnTheLocalHost()
-        {
+            // On the local host the local device transport connects to the local device; it
+            // stays on that path for the rest of the process, so this comes last.
             Environment.SetEnvironmentVariable("HOST_NAME", "CVSM6000");
             try
             {

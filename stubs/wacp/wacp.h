@@ -34,6 +34,11 @@
 
 typedef struct handle handle;
 
+/* Big-endian numbers, as every layout above holds them. */
+static inline uint16_t rd16(const uint8_t *p) { return (uint16_t)(p[0] << 8 | p[1]); }
+static inline uint32_t rd32(const uint8_t *p) { return (uint32_t)p[0] << 24 | (uint32_t)p[1] << 16 | (uint32_t)p[2] << 8 | p[3]; }
+static inline void wr32(uint8_t *p, uint32_t x) { p[0] = x >> 24; p[1] = x >> 16; p[2] = x >> 8; p[3] = x; }
+
 /* wacp_data.c, used by the stack side */
 uint8_t *serialize_handle(handle *h, uint32_t *size);
 handle *parse_object(const uint8_t *buf);

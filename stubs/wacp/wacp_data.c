@@ -148,8 +148,6 @@ static def *find_def(uint32_t classid, uint16_t version)
     return best;
 }
 
-static uint16_t rd16(const uint8_t *p) { return (uint16_t)(p[0] << 8 | p[1]); }
-static uint32_t rd32(const uint8_t *p) { return (uint32_t)p[0] << 24 | (uint32_t)p[1] << 16 | (uint32_t)p[2] << 8 | p[3]; }
 
 /* Reads one definition record; gives its length, or 0 when it does not fit in avail bytes. */
 static size_t parse_def(const uint8_t *p, size_t avail)
@@ -291,8 +289,6 @@ void close_handle(handle *h)
     free(h->v);
     free(h);
 }
-
-static handle *clone_handle(handle *src);
 
 /* Copies count elements into an array member; a static array keeps its fixed length. */
 static int set_array(handle *h, uint16_t member, const void *src, uint16_t count)

@@ -107,7 +107,7 @@ static int send_frame(device *d, uint8_t kind, const uint8_t *payload, uint32_t 
         return 0;
     f = malloc(len + 5);
     f[0] = kind;
-    f[1] = len >> 24; f[2] = len >> 16; f[3] = len >> 8; f[4] = len;
+    wr32(f + 1, len);
     if (len)
         memcpy(f + 5, payload, len);
     pthread_mutex_lock(&d->send_lock);
@@ -169,8 +169,6 @@ static void report_disconnect(device *d, uint16_t reason)
     d->s->on_msg(d, RECV_MSG_DISCONN, b);
     free(b);
 }
-
-static uint32_t rd32(const uint8_t *p) { return (uint32_t)p[0] << 24 | (uint32_t)p[1] << 16 | (uint32_t)p[2] << 8 | p[3]; }
 
 /* Acts on one whole frame from a device; called on the receive thread with no lock held. */
 static void handle_frame(device *d, uint8_t kind, const uint8_t *p, uint32_t len)
@@ -564,7 +562,7 @@ static int send_message(device *d, uint32_t msg, handle *h, short *crc)
     uint8_t *obj = h ? serialize_handle(h, &size) : NULL;
     uint8_t *p = malloc(size + 4);
     int ok;
-    p[0] = msg >> 24; p[1] = msg >> 16; p[2] = msg >> 8; p[3] = msg;
+    wr32(p, msg);
     if (obj)
         memcpy(p + 4, obj, size);
     if (crc)
@@ -591,8 +589,8 @@ static void send_error(device *d, uint32_t msg, uint32_t cls, uint8_t type, uint
 {
     uint8_t *p = malloc(size + 12);
     p[0] = type;
-    p[1] = msg >> 24; p[2] = msg >> 16; p[3] = msg >> 8; p[4] = msg;
-    p[5] = cls >> 24; p[6] = cls >> 16; p[7] = cls >> 8; p[8] = cls;
+    wr32(p + 1, msg);
+    wr32(p + 5, cls);
     p[9] = code >> 8; p[10] = code;
     p[11] = what;
     if (size)

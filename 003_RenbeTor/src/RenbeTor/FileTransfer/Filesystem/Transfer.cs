@@ -16,7 +16,15 @@ namespace RenbeTor.FileTransfer.Filesystem {
 		/// </summary>
 		private const int Tries = 3;
 
-		private static readonly TimeSpan Timeout = TimeSpan.FromSeconds(5);
+		/// <summary>
+		/// How long the device has to answer one request.
+		/// </summary>
+		internal static readonly TimeSpan Timeout = TimeSpan.FromSeconds(5);
+
+		/// <summary>
+		/// The packet size a stream asks for when none is given: zero lets the device choose.
+		/// </summary>
+		internal const UInt16 DefaultPacketSize = 0;
 
 		/// <summary>
 		/// Sends a message and waits for the device's ACK, sending it again after a timeout.

@@ -12,19 +12,12 @@ namespace RenbeTor.FileTransfer.Filesystem {
 	/// is closed, then handed to the device as it asks for them with GET_DATA.
 	/// </summary>
 	public sealed class WACPWriteStream : Stream {
-		/// <summary>
-		/// Zero lets the device choose its packet size.
-		/// </summary>
-		private const UInt16 DefaultPacketSize = 0;
-
-		private static readonly TimeSpan Timeout = TimeSpan.FromSeconds(5);
-
 		private readonly Device device;
 		private readonly CDataTransferCDesc desc;
 		private readonly MemoryStream data;
 		private bool closed;
 
-		public WACPWriteStream(string path, Device device, int size) : this(path, device, size, DefaultPacketSize) { }
+		public WACPWriteStream(string path, Device device, int size) : this(path, device, size, Transfer.DefaultPacketSize) { }
 
 		/// <exception cref="IOException">The device refused the transfer.</exception>
 		public WACPWriteStream(string path, Device device, int size, UInt16 packetSize) {
@@ -86,7 +79,7 @@ namespace RenbeTor.FileTransfer.Filesystem {
 				start.Identifier = desc.Identifier;
 				start.SeqNumber = 1;
 				start.Data = new byte[0];
-				doggie.Start(Timeout);
+				doggie.Start(Transfer.Timeout);
 				if (Transfer.WACPRequestRetryable(device, (WACPClassId)(Enum)WACPMessages.DATATRANSFER_Status_REPORT_DTR, start).Type
 					!= Device.RequestResult.ResponseType.Ack)
 					throw new IOException("The device did not start the transfer.");

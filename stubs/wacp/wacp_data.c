@@ -659,11 +659,6 @@ handle *parse_object(const uint8_t *b)
     if (!d)
         return NULL;
     h = create_handle(d->classid, d->version);
-    for (int i = 0; i < d->count; i++)
-        if (h->v[i].obj) {
-            close_handle(h->v[i].obj);
-            h->v[i].obj = NULL;
-        }
     if (get_members(h, b + 12, b + 12 + len) == 0 && d->count) {
         close_handle(h);
         return NULL;

@@ -772,19 +772,30 @@ namespace RenbeTor.IO.WACP
 		{
 			IntPtr r = IntPtr.Zero;
 			ManualResetEvent ev = new ManualResetEvent(false);
-			// The handler compares against r as it stands when the event fires. It only signals
-			// for the handle this call opened.
+			List<IntPtr> connected = new List<IntPtr>();
+			// The handler only signals for the handle this call opened. A connect event can come
+			// before Connect returns, so the handles it saw are kept and checked once r is known.
 			ConnectEvent c = new ConnectEvent(delegate(IMedicalDevice sender) {
 				Device d = sender as Device;
-				if (d != null && d.hDevice == r)
-					ev.Set();
+				lock (connected)
+				{
+					if (d != null) connected.Add(d.hDevice);
+					if (d != null && d.hDevice == r)
+						ev.Set();
+				}
 			});
 			// The handler is subscribed before Connect is called, so a connect event that arrives
 			// quickly is not missed.
 			stack.Connected += c;
 			try
 			{
-				r = Externs.Connect(stack.hStack, 3000, Externs.STACK_TYPE.SERIAL, connectionString);
+				IntPtr h = Externs.Connect(stack.hStack, 3000, Externs.STACK_TYPE.SERIAL, connectionString);
+				lock (connected)
+				{
+					r = h;
+					if (connected.Contains(r))
+						ev.Set();
+				}
 				if (r == IntPtr.Zero)
 					return false;
 				// The device has 3000 ms to raise Connected. Otherwise the handle is disconnected

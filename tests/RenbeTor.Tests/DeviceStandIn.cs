@@ -69,9 +69,9 @@ namespace RenbeTor.Tests
                 Signal("CONT");
                 Process.Kill();
             }
-            catch (InvalidOperationException)
+            catch (Exception e) when (e is InvalidOperationException || e is System.ComponentModel.Win32Exception)
             {
-                // it has exited already
+                // it has exited already (Mono says so either way)
             }
             Process.WaitForExit();
         }

@@ -233,7 +233,9 @@ static class Program
         if (Is(msg, DataMessages.DATATRANSFER_Status_REPORT_DTR))
         {
             pc.Ack(msg, ext);
-            if (t.Write)
+            if (t.Write && t.Data.Length == 0)
+                Complete(pc, ext, t);
+            else if (t.Write)
                 AskForData(pc, ext, t);
             return true;
         }
@@ -252,11 +254,7 @@ static class Program
             if (t.Received < t.Data.Length && data.Length > 0)
                 AskForData(pc, ext, t);
             else
-            {
-                File.WriteAllBytes(t.Path, t.Data);
-                ext.Data = new byte[0];
-                pc.Send(DataMessages.DATATRANSFER_Status_REPORT_DTC, ext);
-            }
+                Complete(pc, ext, t);
             return true;
         }
         if (Is(msg, DataMessages.DATATRANSFER_Status_REPORT_DTC))
@@ -266,6 +264,14 @@ static class Program
             return true;
         }
         return false;
+    }
+
+    /// <summary>Stores a written file and reports the transfer complete.</summary>
+    static void Complete(RenbeTor.IO.WACP.Device pc, CDataTransferDExtStd ext, Transfer t)
+    {
+        File.WriteAllBytes(t.Path, t.Data);
+        ext.Data = new byte[0];
+        pc.Send(DataMessages.DATATRANSFER_Status_REPORT_DTC, ext);
     }
 
     static void AskForData(RenbeTor.IO.WACP.Device pc, CDataTransferDExtStd ext, Transfer t)

@@ -54,7 +54,7 @@ namespace RenbeTor.Tests
                 Assert.Equal("p", ((CFileSysPSelector)m.Item2).PathName);
                 Assert.Equal(crc, m.Item3);
 
-                pair.AtB.Send(ClassFamily.FmDEVICE, ClassGenus.GnCOMMAND, (byte)6, null);
+                pair.AtB.Send(ClassFamily.FmDEVICE, ClassGenus.GnCOMMAND, 6, null);
                 m = StackEvents.Next(got);
                 Assert.Equal((WACPClassId)Conn.DEVICE_Command_BEEP, m.Item1);
                 Assert.Null(m.Item2);
@@ -64,6 +64,7 @@ namespace RenbeTor.Tests
 
                 pair.AtA.CustomDeserializer += (dev, payload, cls) =>
                     cls == CFileSysPSelector.DefaultClassId ? new CFileSysPSelector { PathName = "custom" } : null;
+                pair.AtA.CustomDeserializer += (dev, payload, cls) => null;
                 pair.AtB.Send(Files.FILESYS_Request_GET_FILE_LIST, sel);
                 Assert.Equal("custom", ((CFileSysPSelector)StackEvents.Next(got).Item2).PathName);
 
@@ -178,6 +179,9 @@ namespace RenbeTor.Tests
                 int ended = sends;
                 Thread.Sleep(500);
                 Assert.Equal(ended, sends);
+                while (replies.TryTake(out _)) { }
+                d.Request(Conn.CONNECTION_Request_GETCONNLIST, Conn.CONNECTION_Response_PUTCONNLIST);
+                Assert.Empty(replies);
             }
         }
 
@@ -197,8 +201,12 @@ namespace RenbeTor.Tests
                 new Random(2).NextBytes(put);
                 d.PutFile("\\put.bin", put);
                 Assert.Equal(put, File.ReadAllBytes(Path.Combine(conn.Stand.Files, "put.bin")));
+                d.PutFile("\\put.bin", new byte[0]);
+                Assert.Empty(File.ReadAllBytes(Path.Combine(conn.Stand.Files, "put.bin")));
 
-                File.Copy(MoibTests.Data("Device.bdds"), Path.Combine(conn.Stand.Files, "Device.bdds"));
+                File.WriteAllBytes(Path.Combine(conn.Stand.Files, "Device.bdds"), new byte[7]);
+                Assert.False(d.LoadDefinitionFromDevice());
+                File.Copy(MoibTests.Data("Device.bdds"), Path.Combine(conn.Stand.Files, "Device.bdds"), true);
                 Assert.True(d.LoadDefinitionFromDevice());
                 Assert.Equal("FromDevice", new DMOIB(new WACPClassId(0x6C0006)).ObjectClassName);
             }

@@ -385,7 +385,9 @@ namespace RenbeTor.IO.WACP
                 {
                     // Get class id from payload header data
                     WACPClassId payloadClassId = (WACPClassId)IPAddress.NetworkToHostOrder(Marshal.ReadInt32(pBuffer));
-                    Object = handlers(this, pBuffer, payloadClassId);
+                    foreach (DeserializeEvent handler in handlers.GetInvocationList())
+                        if ((Object = handler(this, pBuffer, payloadClassId)) != null)
+                            break;
                 }
                 if (Object == null)
                 {
@@ -597,7 +599,7 @@ namespace RenbeTor.IO.WACP
         /// </param>
         public void Send(ClassFamily Family, ClassGenus Genus, IConvertible Species, DMOIB Object)
         {
-            Send(new WACPClassId(Family, Genus, (byte)(object)Species), Object);
+            Send(new WACPClassId(Family, Genus, Species), Object);
         }
 
         /// <summary>
@@ -872,6 +874,7 @@ namespace RenbeTor.IO.WACP
                     lock (device.Subscriptions)
                     {
                         device.Subscriptions.Remove(this);
+                        device.Message -= new MessageEvent(Device_Message);
                         device.RecalculateSubscriptionsEvent.Set();
                         this.Disposed = true;
                     }
@@ -1738,10 +1741,7 @@ namespace RenbeTor.IO.WACP
             if (bdds == null)
                 return false;
 
-            // Throws exceptions if it's unsuccessful
-            Support.LoadDictionaries(bdds);
-
-            return true;
+            return Support.LoadDictionaries(bdds);
 
         }
 

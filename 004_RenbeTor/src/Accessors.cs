@@ -276,9 +276,11 @@ internal static class Accessors
             ptr = Marshal.StringToHGlobalAnsi(value);
             try
             {
-                // The length passed is the managed character count, without the terminator, cast
-                // to ushort.
-                if (!Externs.SetData(MOIBPtr, MemberIndex.ToUInt16(null), ref ptr, (ushort)value.Length))
+                // The length passed is the byte count of the text in the buffer, without the
+                // terminator, cast to ushort.
+                int length = 0;
+                while (Marshal.ReadByte(ptr, length) != 0) length++;
+                if (!Externs.SetData(MOIBPtr, MemberIndex.ToUInt16(null), ref ptr, (ushort)length))
                     throw new ArgumentException("There was an error setting member " + MemberIndex + " as: AnsiChar.");
             }
             finally
@@ -1066,9 +1068,11 @@ internal static class Accessors
     {
         IntPtr _objptr;
         // Each item gets its own handle and a separate SetData call, which appends one element per
-        // call. A null array throws NullReferenceException here.
+        // call. A null array throws NullReferenceException here; null items, as in a static
+        // vector's default, are left out.
         foreach (DMOIB o in what)
         {
+            if (o == null) continue;
             // create a handle on the item
             _objptr = o.CreateHandle();
             try

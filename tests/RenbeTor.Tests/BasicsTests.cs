@@ -23,6 +23,8 @@ namespace RenbeTor.Tests
             Assert.Equal((ClassFamily)0xFFFF, negative.Family);
             Assert.True(negative.AsInt < 0);
             Assert.True(id.CompareTo(new WACPClassId(0x1E0B00)) > 0);
+            Assert.True(negative.CompareTo(id) > 0);
+            Assert.True(id.CompareTo((object)negative) < 0);
             Assert.Equal("FmCONNECTION/GnREQUEST/1 (0x001E0B01)", id.ToString());
             Assert.Equal((ushort)0x0B01, ((IConvertible)id).ToUInt16(null));
 
@@ -46,9 +48,8 @@ namespace RenbeTor.Tests
                 var gate = new ManualResetEvent(false);
                 var ran = "";
                 worker.Queue(() => gate.WaitOne());
-                object key = new object();
-                WaitHandle replaced = worker.Queue(() => ran += "a", key);
-                WaitHandle kept = worker.Queue(() => ran += "b", key);
+                WaitHandle replaced = worker.Queue(() => ran += "a", "k" + 2);
+                WaitHandle kept = worker.Queue(() => ran += "b", string.Concat("k", 2));
                 WaitHandle withArgs = worker.Queue(new Action<string>(s => ran += s), "c");
                 gate.Set();
                 Assert.True(WaitHandle.WaitAll(new[] { kept, withArgs }, 5000));

@@ -64,7 +64,9 @@ namespace RenbeTor.Tests
                 Assert.Equal(written, File.ReadAllBytes(Path.Combine(files, "top.txt")));
                 WriteAll(deep.GetWriteStream(300, 64), written.Take(300).ToArray());
                 Assert.Equal(written.Take(300), File.ReadAllBytes(Path.Combine(files, "sub", "deep.bin")));
-                Assert.Throws<IOException>(() => WriteAll(deep.GetWriteStream(2, 64), new byte[3]));
+                Assert.Contains("past", Assert.Throws<IOException>(() => WriteAll(deep.GetWriteStream(2, 64), new byte[3])).Message);
+                Assert.Throws<IOException>(() => WriteAll(deep.GetWriteStream(50, 64), new byte[30]));
+                Assert.Equal(written.Take(300), File.ReadAllBytes(Path.Combine(files, "sub", "deep.bin")));
 
                 int sent = 0;
                 conn.Device.OutgoingMessage += (s, id, o) => { sent++; return true; };

@@ -99,7 +99,7 @@ namespace RenbeTor.Tests
             {
                 (sbyte)-5, (short)-300, -70000, (byte)200, (ushort)60000, 4000000000u, 1.5f, -2.25, "a", "\u00e9",
                 new sbyte[] { -1, 2 }, new short[] { -3, 4 }, new[] { -5, 6 }, new byte[] { 7, 8 }, new ushort[] { 65535, 1 },
-                new uint[] { 4000000000u }, new[] { 0.5f }, new[] { 1e100 }, "ansi text", "wide",
+                new uint[] { 4000000000u }, new[] { 0.5f }, new[] { 1e100 }, "ansi t\u00ebxt", "wide",
                 new byte[] { 1, 2, 3, 4 }, when, new[] { when, when.AddDays(1) }, (DMOIB)inner, new DMOIB[] { inner, inner },
             };
             for (int i = 0; i < values.Length; i++)
@@ -127,6 +127,10 @@ namespace RenbeTor.Tests
             Assert.Equal((ushort)8, obj["UInt16"]);
             Assert.True(bits[3]);
             Assert.False(bits[2]);
+
+            // A static object vector (DMOIB_TYPE_VECTOR_ARR of 2) serializes at its default.
+            Assert.True(Support.LoadDictionaries(new byte[] { 0, 0x6C, 0, 7, 0, 1, 0, 1, 1, (byte)'S', 0x86, 0, 2, 0, 0, 0, 0, 1, (byte)'V' }));
+            Assert.Empty((DMOIB[])RoundTrip(new DMOIB(new WACPClassId(0x6C0007), 1), out crc)["V"]);
         }
 
         [Fact]

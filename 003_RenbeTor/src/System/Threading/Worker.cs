@@ -72,10 +72,9 @@ namespace System.Threading
                 pending.Clear();
                 foreach (var item in existing)
                 {
-                    // Keys are compared by reference, so only the identical key object replaces a
-                    // waiting job; an equal but distinct boxed value or string does not. Replaced
-                    // jobs never run and their handles are never set.
-                    if (item.Key != key)
+                    // Keys are compared by equality, so an equal key, boxed value or string replaces
+                    // a waiting job. Replaced jobs never run and their handles are never set.
+                    if (!Equals(item.Key, key))
                         pending.Enqueue(item);
                 }
                 pending.Enqueue(handle);

@@ -26,17 +26,19 @@ namespace RenbeTor.FileTransfer.Filesystem {
 			data = new MemoryStream(size);
 		}
 
-		/// <exception cref="IOException">More bytes than the size given.</exception>
+		/// <exception cref="IOException">More bytes than the size given; the stream is then closed without writing the file.</exception>
 		public override void Write(byte[] buffer, int offset, int count) {
-			if (data.Length + count > desc.TotalDataSize)
+			if (data.Length + count > desc.TotalDataSize) {
+				closed = true;
 				throw new IOException("Writing past the size of the file.");
+			}
 			data.Write(buffer, offset, count);
 		}
 
 		/// <summary>
 		/// Hands the bytes to the device, and ends when it reports the transfer complete.
 		/// </summary>
-		/// <exception cref="IOException">The device cancelled or did not complete the transfer.</exception>
+		/// <exception cref="IOException">Fewer bytes were written than the size given (the file is not written), or the device cancelled or did not complete the transfer.</exception>
 		protected override void Dispose(bool disposing) {
 			if (closed) {
 				base.Dispose(disposing);
@@ -75,6 +77,8 @@ namespace RenbeTor.FileTransfer.Filesystem {
 
 			device.Message += handler;
 			try {
+				if (file.Length < desc.TotalDataSize)
+					throw new IOException("The stream was closed before the size of the file was written.");
 				var start = new CDataTransferDExtStd();
 				start.Identifier = desc.Identifier;
 				start.SeqNumber = 1;

@@ -193,15 +193,14 @@ namespace RenbeTor.IO.WACP
       }
 
       /// <summary>
-      /// The argument is cast straight to int, so a boxed WACPClassId or any non-int object throws
+      /// Compares with another WACPClassId, or else with an int; any other object throws
       /// InvalidCastException here.
       /// </summary>
-      public int CompareTo(object obj) { return AsInt - (int)obj; }
+      public int CompareTo(object obj) { return obj is WACPClassId ? CompareTo((WACPClassId)obj) : AsInt - (int)obj; }
       /// <summary>
-      /// The difference of two ints can overflow when the identifiers are far apart, which gives
-      /// the wrong sign.
+      /// Compares the identifiers as unsigned words: by Family, then Genus, then Species.
       /// </summary>
-      public int CompareTo(WACPClassId other) { return AsInt - other.AsInt; }
+      public int CompareTo(WACPClassId other) { return AsUInt.CompareTo(other.AsUInt); }
 
 
       TypeCode IConvertible.GetTypeCode()

@@ -630,6 +630,7 @@ namespace RenbeTor.IO.WACP
         private object StateLockObject = new object();
         private string connString;
         private IntPtr connectedDevicePtr = IntPtr.Zero;
+        private IntPtr hStack;
 
         /// <summary>
         /// Initializes a SerialTransport using the given connection string
@@ -654,6 +655,8 @@ namespace RenbeTor.IO.WACP
 		internal override void Start(WACPStack stack)
 		{
 			base.Start(stack);
+			// The poller keeps this handle, since Stop clears Stack while it may still run.
+			hStack = stack.hStack;
 
             // The transport watches the stack's connect events to learn when its own handle has
             // become a device.
@@ -675,12 +678,12 @@ namespace RenbeTor.IO.WACP
 		{
 			Device e = sender as Device;
 
-            // is this our device?
-			if (e == null || e.hDevice != connectedDevicePtr)
-				return;
-
             lock (StateLockObject)
             {
+                // is this our device? The poller stores its handle under this lock.
+                if (e == null || e.hDevice != connectedDevicePtr)
+                    return;
+
                 state = ConnectStates.Connected;
                 e.Disconnected += new DisconnectEvent(dev_Disconnected);
                 // This wakes the poller at once so it sees the new state instead of waiting out
@@ -720,8 +723,6 @@ namespace RenbeTor.IO.WACP
 
 		private void ComPoller()
         {
-            IntPtr hStack = Stack.hStack;
-
 			while(true)
 			{
                 // If we are willing to wait for a device, wait shortly...
@@ -749,7 +750,7 @@ namespace RenbeTor.IO.WACP
                         // The timeout passed while still waiting, so the pending handle is
                         // disconnected and polling starts again.
                         case ConnectStates.ConnectWait:
-                            Externs.Disconnect(Stack.hStack, connectedDevicePtr);
+                            Externs.Disconnect(hStack, connectedDevicePtr);
                             state = ConnectStates.Polling;
                             break;
 

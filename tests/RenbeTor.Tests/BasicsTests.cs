@@ -48,12 +48,21 @@ namespace RenbeTor.Tests
                 var gate = new ManualResetEvent(false);
                 var ran = "";
                 worker.Queue(() => gate.WaitOne());
+                WaitHandle failed = worker.Queue(() => { throw new InvalidOperationException(); });
                 WaitHandle replaced = worker.Queue(() => ran += "a", "k" + 2);
                 WaitHandle kept = worker.Queue(() => ran += "b", string.Concat("k", 2));
                 WaitHandle withArgs = worker.Queue(new Action<string>(s => ran += s), "c");
                 gate.Set();
-                Assert.True(WaitHandle.WaitAll(new[] { kept, withArgs }, 5000));
-                Assert.False(replaced.WaitOne(100));
+                Assert.True(WaitHandle.WaitAll(new[] { failed, replaced, kept, withArgs }, 5000));
+                Assert.Equal("bc", ran);
+
+                // Jobs still queued when the worker is disposed never run, but their waiters wake.
+                gate.Reset();
+                worker.Queue(() => gate.WaitOne());
+                WaitHandle dropped = worker.Queue(() => ran += "d");
+                worker.Dispose();
+                gate.Set();
+                Assert.True(dropped.WaitOne(5000));
                 Assert.Equal("bc", ran);
             }
         }

@@ -29,8 +29,8 @@ namespace System.Threading
                     Task task;
                     lock (pending)
                     {
-                        // Checking disposed here stops the loop even with jobs still queued; their
-                        // handles then stay unset.
+                        // Checking disposed here stops the loop even with jobs still queued; they
+                        // never run, and their handles are set as the thread ends.
                         if (pending.Count == 0 || disposed)
                         {
                             // Reset happens under the same lock that Queue uses for Set, so a job
@@ -40,10 +40,24 @@ namespace System.Threading
                         }
                         task = pending.Dequeue();
                     }
-                    // An exception from a job ends the worker thread, and later jobs never run.
-                    task.Action();
+                    // An exception from a job ends only that job: its handle is still set and
+                    // the later jobs run.
+                    try
+                    {
+                        task.Action();
+                    }
+                    catch (Exception)
+                    {
+                    }
                     task.WaitHandle.Set();
                 }
+            }
+            lock (pending)
+            {
+                foreach (var task in pending)
+                    task.WaitHandle.Set();
+                pending.Clear();
+                wakeFlag.Close();
             }
         }
 
@@ -73,9 +87,11 @@ namespace System.Threading
                 foreach (var item in existing)
                 {
                     // Keys are compared by equality, so an equal key, boxed value or string replaces
-                    // a waiting job. Replaced jobs never run and their handles are never set.
+                    // a waiting job. Replaced jobs never run; their handles are set at once.
                     if (!Equals(item.Key, key))
                         pending.Enqueue(item);
+                    else
+                        item.WaitHandle.Set();
                 }
                 pending.Enqueue(handle);
                 wakeFlag.Set();
@@ -99,8 +115,15 @@ namespace System.Threading
 
         public void Dispose()
         {
-            disposed = true;
-            wakeFlag.Set();
+            // The worker thread closes the wake event as it ends; a second Dispose finds it ended.
+            lock (pending)
+            {
+                if (disposed)
+                    return;
+                disposed = true;
+                wakeFlag.Set();
+            }
+            GC.SuppressFinalize(this);
         }
     }
 }

@@ -272,10 +272,10 @@ namespace RenbeTor.Utilities.Reflection
                     var tarApp = (from g in targetDomain.GetAssemblies() where !g.GlobalAssemblyCache select g);
                     var currentAssemblies = tarApp;
 
-                    // GetTypes can throw on assemblies that do not load fully, and SingleOrDefault
-                    // throws if more than one assembly defines the name.
-                    Assembly? asm = currentAssemblies.Where(la => la.GetTypes().Count(NeededType => NeededType.FullName == typeFullName) == 1)
-                        .SingleOrDefault<Assembly>();
+                    // Only the types that load are searched, and where more than one assembly
+                    // defines the name, the first loaded one gives it.
+                    Assembly? asm = currentAssemblies.Where(la => LoadableTypes(la).Count(NeededType => NeededType.FullName == typeFullName) == 1)
+                        .FirstOrDefault<Assembly>();
                     if (asm != null)
                         foundType = asm.GetType(typeFullName);
                     
@@ -286,7 +286,8 @@ namespace RenbeTor.Utilities.Reflection
                         IEnumerable<FileInfo> fileInfo = baseDir.GetFiles("*.dll");
                         if (!string.IsNullOrEmpty(targetDomain.RelativeSearchPath))
                         {
-                            var relPath = new DirectoryInfo(targetDomain.RelativeSearchPath);
+                            // The probing path is relative to the base directory, not the current one.
+                            var relPath = new DirectoryInfo(Path.Combine(targetDomain.BaseDirectory, targetDomain.RelativeSearchPath));
                             IEnumerable<FileInfo> nearby = relPath.GetFiles("*.dll");
                             if (nearby.Count() > 0)
                                 fileInfo = fileInfo.Concat(nearby);
@@ -305,13 +306,13 @@ namespace RenbeTor.Utilities.Reflection
                                     Assembly upcomingAssembly = Assembly.LoadFrom(remaining[i]);
                                     // Only an exact, single match on FullName counts here; the
                                     // first lookup ignores case, but this one does not.
-                                    if (upcomingAssembly.GetTypes().Count(NeededType => NeededType.FullName == typeFullName) == 1)
+                                    if (LoadableTypes(upcomingAssembly).Count(NeededType => NeededType.FullName == typeFullName) == 1)
                                     {
                                         // The assembly is loaded again by display name into the
                                         // default context so the returned type is not in the
                                         // LoadFrom context.
                                         Assembly loadedAssembly = Assembly.Load(upcomingAssembly.FullName);
-                                        foundType = loadedAssembly.GetTypes().Single(NeededType => NeededType.FullName == typeFullName);
+                                        foundType = LoadableTypes(loadedAssembly).Single(NeededType => NeededType.FullName == typeFullName);
                                     }
                                 }
                                 catch (BadImageFormatException)
@@ -322,6 +323,22 @@ namespace RenbeTor.Utilities.Reflection
                     }
                 }
             return foundType;
+        }
+
+        /// <summary>
+        /// The types of an assembly that load: one whose dependencies are missing still gives the
+        /// rest of its types instead of throwing.
+        /// </summary>
+        static IEnumerable<Type> LoadableTypes(Assembly assembly)
+        {
+            try
+            {
+                return assembly.GetTypes();
+            }
+            catch (ReflectionTypeLoadException e)
+            {
+                return e.Types.Where(t => t != null);
+            }
         }
 
         #region AssemblyResolveHandler

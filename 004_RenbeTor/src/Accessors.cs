@@ -60,7 +60,7 @@ internal static class Accessors
             _time = IntPtr.Zero;
             // Assign the pointer to the member
             if(!Externs.SetData(MOIBPtr, MemberIndex.ToUInt16(null), ref _time, 0))
-                throw new ArgumentException("There was an error setting member " + MemberIndex + " as: " + value.GetType().ToString() + ".");
+                throw new ArgumentException("There was an error setting member " + MemberIndex + " as: " + typeof(DateTime[]).ToString() + ".");
         }
         else
         {
@@ -113,9 +113,9 @@ internal static class Accessors
     public static DateTime get_DateTime(IntPtr MOIBPtr, IConvertible MemberIndex)
     {
         Externs.MOIB_TIME time = new Externs.MOIB_TIME();
-        // Unlike the other getters, this one ignores the result of GetData. On failure the zeroed
-        // MOIB_TIME turns into the default DateTime through the zero-field check in ToDateTime.
-        Externs.GetData(MOIBPtr, MemberIndex.ToUInt16(null), out time,wSizeOf(time));
+        // As in the other getters, a failed read throws instead of giving a default DateTime.
+        if (!Externs.GetData(MOIBPtr, MemberIndex.ToUInt16(null), out time,wSizeOf(time)))
+            throw new ArgumentException("There was an error retrieving member " + MemberIndex + " as: " + time.GetType().ToString() + ".");
         return ToDateTime(time);
     }
     /// <summary>
@@ -626,7 +626,7 @@ internal static class Accessors
             ptr = IntPtr.Zero;
             // Assign the pointer to the member
             if(!Externs.SetData(MOIBPtr, MemberIndex.ToUInt16(null), ref ptr, 0))
-                throw new ArgumentException("There was an error setting member " + MemberIndex + " as: " + value.GetType().ToString() + ".");
+                throw new ArgumentException("There was an error setting member " + MemberIndex + " as: " + typeof(float[]).ToString() + ".");
         }
         else
         {
@@ -677,7 +677,7 @@ internal static class Accessors
             ptr = IntPtr.Zero;
             // Assign the pointer to the member
             if(!Externs.SetData(MOIBPtr, MemberIndex.ToUInt16(null), ref ptr, 0))
-                throw new ArgumentException("There was an error setting member " + MemberIndex + " as: " + value.GetType().ToString() + ".");
+                throw new ArgumentException("There was an error setting member " + MemberIndex + " as: " + typeof(double[]).ToString() + ".");
         }
         else
         {
@@ -729,7 +729,7 @@ internal static class Accessors
             ptr = IntPtr.Zero;
             // Assign the pointer to the member
             if (!Externs.SetData(MOIBPtr, MemberIndex.ToUInt16(null), ref ptr, 0))
-                throw new ArgumentException("There was an error setting member " + MemberIndex + " as: " + value.GetType().ToString() + ".");
+                throw new ArgumentException("There was an error setting member " + MemberIndex + " as: " + typeof(byte[]).ToString() + ".");
         }
         else
         {
@@ -790,7 +790,7 @@ internal static class Accessors
             ptr = IntPtr.Zero;
             // Assign the pointer to the member
             if (!Externs.SetData(MOIBPtr, MemberIndex.ToUInt16(null), ref ptr, 0))
-                throw new ArgumentException("There was an error setting member " + MemberIndex + " as: " + value.GetType().ToString() + ".");
+                throw new ArgumentException("There was an error setting member " + MemberIndex + " as: " + typeof(ushort[]).ToString() + ".");
         }
         else
         {
@@ -855,7 +855,7 @@ internal static class Accessors
             ptr = IntPtr.Zero;
             // Assign the pointer to the member
             if (!Externs.SetData(MOIBPtr, MemberIndex.ToUInt16(null), ref ptr, 0))
-                throw new ArgumentException("There was an error setting member " + MemberIndex + " as: " + value.GetType().ToString() + ".");
+                throw new ArgumentException("There was an error setting member " + MemberIndex + " as: " + typeof(uint[]).ToString() + ".");
         }
         else
         {
@@ -919,7 +919,7 @@ internal static class Accessors
             ptr = IntPtr.Zero;
             // Assign the pointer to the member
             if (!Externs.SetData(MOIBPtr, MemberIndex.ToUInt16(null), ref ptr, 0))
-                throw new ArgumentException("There was an error setting member " + MemberIndex + " as: " + value.GetType().ToString() + ".");
+                throw new ArgumentException("There was an error setting member " + MemberIndex + " as: " + typeof(sbyte[]).ToString() + ".");
         }
         else
         {
@@ -975,7 +975,7 @@ internal static class Accessors
             ptr = IntPtr.Zero;
             // Assign the pointer to the member
             if (!Externs.SetData(MOIBPtr, MemberIndex.ToUInt16(null), ref ptr, 0))
-                throw new ArgumentException("There was an error setting member " + MemberIndex + " as: " + value.GetType().ToString() + ".");
+                throw new ArgumentException("There was an error setting member " + MemberIndex + " as: " + typeof(short[]).ToString() + ".");
         }
         else
         {
@@ -1028,7 +1028,7 @@ internal static class Accessors
             ptr = IntPtr.Zero;
             // Assign the pointer to the member
             if (!Externs.SetData(MOIBPtr, MemberIndex.ToUInt16(null), ref ptr, 0))
-                throw new ArgumentException("There was an error setting member " + MemberIndex + " as: " + value.GetType().ToString() + ".");
+                throw new ArgumentException("There was an error setting member " + MemberIndex + " as: " + typeof(int[]).ToString() + ".");
         }
         else
         {

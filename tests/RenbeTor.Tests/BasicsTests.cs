@@ -1,4 +1,6 @@
 using System;
+using System.CodeDom.Compiler;
+using System.IO;
 using System.Threading;
 using System.Windows.Forms;
 using RenbeTor.IO.WACP;
@@ -37,6 +39,8 @@ namespace RenbeTor.Tests
             Assert.NotEqual(all, genus);
             Assert.Equal(all, new ClassIdDescription(id, ClassIdDescription.MatchMode.All));
             Assert.False(ClassIdDescription.None.Matches(id));
+            // An emitted assembly in the domain lists no exported types, and the scan goes on past it.
+            AppDomain.CurrentDomain.DefineDynamicAssembly(new System.Reflection.AssemblyName("Emitted"), System.Reflection.Emit.AssemblyBuilderAccess.Run);
             Assert.Equal(id, Support.GetAllMessages()["CONNECTION_Request_GETCONNLIST"]);
         }
 
@@ -101,6 +105,24 @@ namespace RenbeTor.Tests
             Assert.NotNull(installer);
             Assert.Equal("MOIBCodeGenerator", installer.Assembly.GetName().Name);
             Assert.Null(AssemblyLoader.GetType("No.Such.Type"));
+
+            // A DLL of the folder whose dependency is missing: its other types are still found.
+            var compiler = new Microsoft.CSharp.CSharpCodeProvider();
+            string gone = Path.Combine(Path.GetTempPath(), "Gone" + Guid.NewGuid().ToString("N") + ".dll");
+            string orphan = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Orphan.dll");
+            compiler.CompileAssemblyFromSource(new CompilerParameters { OutputAssembly = gone }, "public class Base {}");
+            compiler.CompileAssemblyFromSource(new CompilerParameters(new[] { gone }) { OutputAssembly = orphan },
+                "public class Derived : Base {} namespace Orphaned { public class Kept {} }");
+            File.Delete(gone);
+            try
+            {
+                Assert.Null(AssemblyLoader.GetType("No.Such.Type"));
+                Assert.Equal("Orphaned.Kept", AssemblyLoader.GetType("Orphaned.Kept").FullName);
+            }
+            finally
+            {
+                File.Delete(orphan);
+            }
         }
 
         [Fact]

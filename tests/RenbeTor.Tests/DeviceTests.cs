@@ -219,7 +219,24 @@ namespace RenbeTor.Tests
             {
                 pair.AtA.Message += (s, id, o) =>
                 {
+                    // The transfers of "short" (an empty packet at once) and "nack" (GET_DATA refused)
+                    if (id != (WACPClassId)Data.DATATRANSFER_Request_GET_CONFIG)
+                    {
+                        var ext = (CDataTransferDExtStd)o;
+                        if (id != (WACPClassId)Data.DATATRANSFER_Request_GET_DATA)
+                            s.Ack(id, ext);
+                        else if (ext.Identifier == 2)
+                            s.SendError(CErrEStd.Species.EsgCAPABILITY, id, o.ObjectClassId, null, 0);
+                        else
+                            s.Send(Data.DATATRANSFER_Response_PUT_DATA, new CDataTransferDExtStd { Identifier = 1, SeqNumber = 1, Data = new byte[0] });
+                        return true;
+                    }
                     string path = ((CFileSysPSelector)((CDataTransferCDesc)o).Descriptor[0]).PathName;
+                    if (path == "short" || path == "nack")
+                    {
+                        s.Send(Data.DATATRANSFER_Response_PUT_CONFIG, new CDataTransferCDesc { TotalDataSize = 10, Identifier = path == "nack" ? 2u : 1u });
+                        return true;
+                    }
                     var code = path == "secret" ? CErrEStd.DeviceErrorEnum.EjmSECURITY_VIOLATION : CErrEStd.DeviceErrorEnum.EcaINVALID_PARAMETER;
                     s.SendError(CErrEStd.Species.EsgCAPABILITY, id, o.ObjectClassId,
                         path == "none" ? null : new CErrEStd { ErrorCode = (ushort)code, Description = path }, (ushort)code);
@@ -228,6 +245,8 @@ namespace RenbeTor.Tests
                 Assert.Equal("secret", Assert.Throws<SecurityException>(() => pair.AtB.GetFile("secret")).Message);
                 Assert.Throws<ArgumentException>(() => pair.AtB.GetFile("bad"));
                 Assert.Throws<NotSupportedException>(() => pair.AtB.GetFile("none"));
+                Assert.Throws<NotSupportedException>(() => pair.AtB.GetFile("short"));
+                Assert.Throws<NotSupportedException>(() => pair.AtB.GetFile("nack"));
                 Assert.Throws<SecurityException>(() => pair.AtB.PutFile("secret", new byte[1]));
                 Assert.Throws<NotSupportedException>(() => pair.AtB.PutFile("none", new byte[1]));
             }
@@ -262,6 +281,12 @@ namespace RenbeTor.Tests
                 ep.Close();
                 Assert.Same(ep, StackEvents.Next(ended));
                 Assert.Null(d.BypassEndpoint);
+
+                // Disposing an endpoint ends the bypass only; the router stays connected.
+                Device ep1 = d.Bypass(list[0]);
+                ep1.Dispose();
+                Assert.Same(ep1, StackEvents.Next(ended));
+                Assert.True(d.Connected);
 
                 Device ep2 = d.Bypass(list[1]);
                 Assert.Same(ep2, StackEvents.Next(ended));

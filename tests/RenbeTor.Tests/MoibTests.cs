@@ -127,6 +127,17 @@ namespace RenbeTor.Tests
             Assert.Equal((ushort)8, obj["UInt16"]);
             Assert.True(bits[3]);
             Assert.False(bits[2]);
+            var signed = new BitMask<int, int>(obj, 2);
+            signed.Value = -1;
+            signed[31] = false;
+            Assert.Equal(int.MaxValue, obj["Int32"]);
+            signed[31] = true;
+            Assert.Equal(-1, signed.Value);
+            var list = new BitMask<int, int[]>(obj, 12);
+            list[0] = false;
+            list[63] = true;
+            Assert.Equal(new[] { -6, 6 | int.MinValue }, obj[12]);
+            Assert.True(list[63]);
 
             // A static object vector (DMOIB_TYPE_VECTOR_ARR of 2) serializes at its default.
             Assert.True(Support.LoadDictionaries(new byte[] { 0, 0x6C, 0, 7, 0, 1, 0, 1, 1, (byte)'S', 0x86, 0, 2, 0, 0, 0, 0, 1, (byte)'V' }));

@@ -127,6 +127,7 @@ namespace RenbeTor.Tests
                     Assert.Equal(dev.Guid, new Guid(StackEvents.Next(events.Connected).CRNDZDStd.DeviceGUID));
                     Assert.Throws<InvalidOperationException>(() => stack.AddTransport(new LocalDataTransport()));
                     stack.RemoveTransport(local);
+                    Assert.True(dev.Process.WaitForExit(10000));
                     Assert.Throws<InvalidOperationException>(() => local.Stop());
                 }
             }

@@ -31,9 +31,14 @@ namespace MOIBCodeGenerator
             // The base Commit runs first so the installer state is finalised before registration
             // is launched.
             base.Commit(savedState);
-            // Process.Start returns without waiting, so Commit can finish before regasm has
-            // registered the assembly; /codebase records the file path in the registry.
-            Process.Start(regasmPath, "/codebase \"" + componentPath + "\"");
+            // Commit waits for regasm and reports a failed registration; /codebase records the
+            // file path in the registry.
+            using (Process regasm = Process.Start(regasmPath, "/codebase \"" + componentPath + "\""))
+            {
+                regasm.WaitForExit();
+                if (regasm.ExitCode != 0)
+                    throw new InstallException("regasm could not register " + componentPath + " (exit code " + regasm.ExitCode + ").");
+            }
         }
         
         /// <summary>
@@ -71,7 +76,7 @@ namespace MOIBCodeGenerator
         public override void Uninstall(System.Collections.IDictionary savedState)
         {
             base.Uninstall(savedState);
-            // Launched without waiting, same as Commit; regasm's exit code is not checked.
+            // Launched without waiting; regasm's exit code is not checked.
             Process.Start(regasmPath,"/unregister \"" + componentPath + "\"");
         }
     }

@@ -113,5 +113,14 @@ namespace System.Threading {
             woofTimer.Stop();
             woofTimer.Start();
         }
+
+        /// <summary>
+        /// The timer goes with the handle, so it can no longer signal a closed handle.
+        /// </summary>
+        protected override void Dispose(bool explicitDisposing) {
+            if (explicitDisposing)
+                woofTimer.Dispose();
+            base.Dispose(explicitDisposing);
+        }
     }
 }

@@ -94,27 +94,39 @@ namespace RenbeTor.IO.WACP
             object oVal = moib[member];
             if (oVal is IConvertible) // unsigned integral value
             {
-                // Read and rewritten through 32 bits, and the mask is built from an int shifted by
-                // the offset, so only offsets 0 to 31 set the intended bit.
-                uint val = (oVal as IConvertible).ToUInt32(null);
-                if (value) val |= (uint)(1 << offset);
-                else val &= ~(uint)(1 << offset);
-                // The result is converted back to the member's original type before storing, so
-                // the field keeps its declared type.
-                moib[member] = Convert.ChangeType(val, oVal.GetType());
+                // Read and rewritten through 64 bits, as GetBit reads it, so offsets up to 63 and
+                // negative values work.
+                long val = (oVal as IConvertible).ToInt64(null);
+                if (value) val |= 1L << offset;
+                else val &= ~(1L << offset);
+                // The result is cut back to the member's width and sign, then converted to its
+                // original type before storing, so the field keeps its declared type.
+                moib[member] = Convert.ChangeType(Narrow(val, oVal), oVal.GetType());
             }
             else
                 if (oVal is IList)
                 {
                     int itemSize = Marshal.SizeOf((oVal as IList)[0]) * 8;
                     IConvertible iVal = (oVal as IList)[offset / itemSize] as IConvertible;
-                    uint val = iVal.ToUInt32(null);
+                    long val = iVal.ToInt64(null);
                     if (value)
-                        val |= (uint)(1 << (offset % itemSize));
+                        val |= 1L << (offset % itemSize);
                     else
-                        val &= ~(uint)(1 << (offset % itemSize));
-                    (oVal as IList)[offset / itemSize] = Convert.ChangeType(val, iVal.GetType());
+                        val &= ~(1L << (offset % itemSize));
+                    (oVal as IList)[offset / itemSize] = Convert.ChangeType(Narrow(val, iVal), iVal.GetType());
                 }
+        }
+
+        /// <summary>
+        /// Cuts a 64-bit value back to the width of the given integral value: sign-extended for a
+        /// signed type, zero-extended for an unsigned one, so it converts back without overflow.
+        /// </summary>
+        private static long Narrow(long val, object like)
+        {
+            int shift = 64 - Marshal.SizeOf(like.GetType()) * 8;
+            if (like is sbyte || like is short || like is int || like is long)
+                return (val << shift) >> shift;
+            return (long)((ulong)(val << shift) >> shift);
         }
 
         /// <summary>

@@ -333,9 +333,12 @@ namespace RenbeTor.IO.WACP
             else
                 LastObjectCRC = 0;
 
-            if (this.Error_ != null)
+            // One read of the field, so a handler removed meanwhile on another thread cannot
+            // leave it null between the check and the call.
+            ErrorEvent errors = this.Error_;
+            if (errors != null)
             {
-                foreach (Delegate d in this.Error_.GetInvocationList().Clone() as Delegate[])
+                foreach (Delegate d in errors.GetInvocationList().Clone() as Delegate[])
                 {
                     ErrorEvent callback = (ErrorEvent) d;
                     try
@@ -431,9 +434,11 @@ namespace RenbeTor.IO.WACP
 
             bool handled = false;
 
-            if (this.Message_ != null)
+            // One read of the field, as for errors above.
+            MessageEvent messages = this.Message_;
+            if (messages != null)
             {
-                foreach (Delegate d in this.Message_.GetInvocationList().Clone() as Delegate[])
+                foreach (Delegate d in messages.GetInvocationList().Clone() as Delegate[])
                 {
                     MessageEvent callback = (MessageEvent) d;
                     try
@@ -1690,6 +1695,12 @@ namespace RenbeTor.IO.WACP
                     CDataTransferFamily.WACPMessages.DATATRANSFER_Response_PUT_DATA,
                     Thirty_Seconds);
 
+                // A timeout or NACK carries no data.
+                if (tmp.Type != Device.RequestResult.ResponseType.Message)
+                {
+                    throw new NotSupportedException("Error retrieving file from device.");
+                }
+
                 param = (CDataTransferFamily.FmDATATRANSFER.CDataTransferDExtStd) tmp.Object;
 
                 if (param.Data.Length > 0)
@@ -1717,7 +1728,9 @@ namespace RenbeTor.IO.WACP
                 throw new NotSupportedException("Error retrieving file from device.");
             }
 
-            if (file.Length != CDesc.TotalDataSize)
+            // The next sequence number tells how much came: an empty packet before the end
+            // leaves the file short.
+            if (param.SeqNumber - 1 != CDesc.TotalDataSize)
             {
                 throw new NotSupportedException("Error retrieving file from device.");
             }
@@ -1903,6 +1916,9 @@ namespace RenbeTor.IO.WACP
         /// <remarks>Functionally equivalent to Close().</remarks>
         public void Dispose()
         {
+            // A bypass endpoint shares its router's handle: as in Close(), only the bypass ends.
+            if (this.bypassRouter != null)
+                this.Close();
             this.Shutdown(null);
 
             // Shut down our bypass device; we have to go through the bypassEndpoint

@@ -46,15 +46,14 @@ namespace RenbeTor.IO.WACP
 
             if (cvsm)
             {
-                // base.Start runs before the single-instance check, so a second instance is
-                // started before it throws.
-                base.Start(stack);
-
-                // Only one local transport may exist in the process at a time.
+                // Only one local transport may exist in the process at a time; a second
+                // instance throws before it is started.
                 if (exists == true)
                 {
                     throw new InvalidOperationException("Local Data Transport already created");
                 }
+
+                base.Start(stack);
 
                 // The timeout is 5000 milliseconds.
                 hTransport = Externs.Connect(stack.hStack, 5000, Externs.STACK_TYPE.LOCAL_DEVICE, this.connString);
@@ -81,9 +80,11 @@ namespace RenbeTor.IO.WACP
             if (this.hTransport == IntPtr.Zero)
                 throw new InvalidOperationException("Transport is already stopped.");
 
-            // The local path only clears the single-instance flag; it never calls Disconnect.
+            // The local path ends its connection, whatever the result, and clears the
+            // single-instance flag.
             if (cvsm)
             {
+                Externs.Disconnect(Stack.hStack, this.hTransport);
                 // Clearing the flag lets a new local transport be started.
                 exists = false;
             }

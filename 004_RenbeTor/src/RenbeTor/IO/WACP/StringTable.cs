@@ -323,11 +323,13 @@ namespace RenbeTor.IO.WACP
         private static byte[] GetBytes(Assembly a, string fn)
         {
             // A missing resource gives null, and the next line then throws.
-            Stream fs = a.GetManifestResourceStream(fn);
-            byte[] ret = new byte[fs.Length];
-            // The count returned by a single Read is not checked.
-            fs.Read(ret, 0, (int)fs.Length);
-            return ret;
+            using (Stream fs = a.GetManifestResourceStream(fn))
+            {
+                byte[] ret = new byte[fs.Length];
+                // The count returned by a single Read is not checked.
+                fs.Read(ret, 0, (int)fs.Length);
+                return ret;
+            }
         }
 
         /// <summary>

@@ -64,6 +64,10 @@ namespace RenbeTor.IO.WACP
 					// we could always write a log message here if we need to analyze which assemblies
 					// in out search path are failing.
 				}
+				catch (NotSupportedException)
+				{
+					// A dynamic assembly has no exported types to list.
+				}
 			}
 			return result;
 		}
@@ -144,12 +148,14 @@ namespace RenbeTor.IO.WACP
 
         private static byte[] GetBytes(Assembly a, string fn)
         {
-            System.IO.Stream s = a.GetManifestResourceStream(fn);
-            // Sized from s.Length; a single Read may return fewer bytes, which would leave the
-            // tail zeroed.
-            byte[] bytes = new byte[s.Length];
-            s.Read(bytes, 0, (int)s.Length);
-            return bytes;
+            using (System.IO.Stream s = a.GetManifestResourceStream(fn))
+            {
+                // Sized from s.Length; a single Read may return fewer bytes, which would leave the
+                // tail zeroed.
+                byte[] bytes = new byte[s.Length];
+                s.Read(bytes, 0, (int)s.Length);
+                return bytes;
+            }
         }
 
         public static void SetGuid(System.Guid guid)

@@ -663,15 +663,19 @@ namespace RenbeTor.IO.WACP
             stack.Connected += new ConnectEvent(stack_Connected);
 
 			// The state is reset before the thread check, so a poll thread that is still running
-			// picks up Polling again instead of being replaced.
-			state = ConnectStates.Polling;
+			// picks up Polling again instead of being replaced. Both happen under the lock that the
+			// poller holds while it ends, so it either goes on polling or is replaced.
+			lock (StateLockObject)
+			{
+				state = ConnectStates.Polling;
 
-			if(ComPollThread != null)
-				return;
+				if(ComPollThread != null)
+					return;
 
-			ComPollThread = new Thread(new ThreadStart(ComPoller)); ;
-            ComPollThread.IsBackground = true;
-			ComPollThread.Start();
+				ComPollThread = new Thread(new ThreadStart(ComPoller)); ;
+				ComPollThread.IsBackground = true;
+				ComPollThread.Start();
+			}
 		}
 
 		private void stack_Connected(IMedicalDevice sender)

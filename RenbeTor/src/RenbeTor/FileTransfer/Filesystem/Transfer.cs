@@ -54,8 +54,8 @@ namespace RenbeTor.FileTransfer.Filesystem {
 			desc.Identifier = WACPFile.GlobalTransferIdent++;
 			desc.Descriptor = new DMOIB[] { new CFileSysPSelector { PathName = path } };
 
-			var res = device.Request((WACPClassId)(Enum)WACPMessages.DATATRANSFER_Request_GET_CONFIG, desc,
-				(WACPClassId)(Enum)WACPMessages.DATATRANSFER_Response_PUT_CONFIG, Timeout);
+			var res = device.Request((WACPClassId)WACPMessages.DATATRANSFER_Request_GET_CONFIG, desc,
+				(WACPClassId)WACPMessages.DATATRANSFER_Response_PUT_CONFIG, Timeout);
 			if (res.Type != Device.RequestResult.ResponseType.Message || res.Object == null)
 				throw new IOException("The device refused the transfer of " + path + ".");
 			return res.Object;

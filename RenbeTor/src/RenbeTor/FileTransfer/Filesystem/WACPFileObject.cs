@@ -26,7 +26,7 @@ namespace RenbeTor.FileTransfer.Filesystem
                 new CFileSysPSelector { PathName = value },
             };
             var res = Transfer.WACPRequestRetryable(Device,
-                (RenbeTor.IO.WACP.WACPClassId)(Enum)WACPMessages.FILESYS_Command_RENAME, req);
+                (RenbeTor.IO.WACP.WACPClassId)WACPMessages.FILESYS_Command_RENAME, req);
 
             if (res.Type != RenbeTor.IO.WACP.Device.RequestResult.ResponseType.Ack)
                 throw new System.IO.IOException("Unable to rename object.");
@@ -90,7 +90,7 @@ namespace RenbeTor.FileTransfer.Filesystem
         {
             var req = new CFileSysPSelector { PathName = string.Join("\\", GetPath()) };
             var res = Transfer.WACPRequestRetryable(Device,
-                (RenbeTor.IO.WACP.WACPClassId)(Enum)WACPMessages.FILESYS_Command_DELETE, req);
+                (RenbeTor.IO.WACP.WACPClassId)WACPMessages.FILESYS_Command_DELETE, req);
 
             // Any result other than an ACK, after retries, is reported as a failure.
             if (res.Type != global::RenbeTor.IO.WACP.Device.RequestResult.ResponseType.Ack)

@@ -23,8 +23,8 @@ namespace RenbeTor.FileTransfer.Filesystem {
 		/// <exception cref="IOException">The device did not give the list.</exception>
 		public IFileObject[] GetChildren() {
 			var req = new CFileSysPSelector { PathName = String.Join("\\", GetPath()) };
-			var res = Device.Request((WACPClassId)(Enum)WACPMessages.FILESYS_Request_GET_FILE_LIST, req,
-				(WACPClassId)(Enum)WACPMessages.FILESYS_Response_PUT_FILE_LIST);
+			var res = Device.Request((WACPClassId)WACPMessages.FILESYS_Request_GET_FILE_LIST, req,
+				(WACPClassId)WACPMessages.FILESYS_Response_PUT_FILE_LIST);
 			if (res.Type != Device.RequestResult.ResponseType.Message || res.Object == null)
 				throw new IOException("Unable to list " + req.PathName + ".");
 

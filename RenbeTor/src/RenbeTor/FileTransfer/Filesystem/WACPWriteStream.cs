@@ -55,19 +55,19 @@ namespace RenbeTor.FileTransfer.Filesystem {
 				CDataTransferDExtStd ext = obj;
 				if (ext.Identifier != desc.Identifier)
 					return false;
-				if (msg == (WACPClassId)(Enum)WACPMessages.DATATRANSFER_Request_GET_DATA) {
+				if (msg == (WACPClassId)WACPMessages.DATATRANSFER_Request_GET_DATA) {
 					int pos = (int)ext.SeqNumber - 1;
 					int n = Math.Max(0, Math.Min(desc.DataPacketSize, file.Length - pos));
 					byte[] packet = new byte[n];
 					Array.Copy(file, Math.Min(pos, file.Length), packet, 0, n);
 					ext.Data = packet;
-					device.Send((WACPClassId)(Enum)WACPMessages.DATATRANSFER_Response_PUT_DATA, ext);
+					device.Send((WACPClassId)WACPMessages.DATATRANSFER_Response_PUT_DATA, ext);
 					doggie.Pet();
 					return true;
 				}
-				if (msg == (WACPClassId)(Enum)WACPMessages.DATATRANSFER_Status_REPORT_DTC
-					|| msg == (WACPClassId)(Enum)WACPMessages.DATATRANSFER_Command_EXECUTE_DTT) {
-					success = msg == (WACPClassId)(Enum)WACPMessages.DATATRANSFER_Status_REPORT_DTC;
+				if (msg == (WACPClassId)WACPMessages.DATATRANSFER_Status_REPORT_DTC
+					|| msg == (WACPClassId)WACPMessages.DATATRANSFER_Command_EXECUTE_DTT) {
+					success = msg == (WACPClassId)WACPMessages.DATATRANSFER_Status_REPORT_DTC;
 					device.Ack(msg, obj);
 					doggie.Set();
 					return true;
@@ -84,7 +84,7 @@ namespace RenbeTor.FileTransfer.Filesystem {
 				start.SeqNumber = 1;
 				start.Data = new byte[0];
 				doggie.Start(Transfer.Timeout);
-				if (Transfer.WACPRequestRetryable(device, (WACPClassId)(Enum)WACPMessages.DATATRANSFER_Status_REPORT_DTR, start).Type
+				if (Transfer.WACPRequestRetryable(device, (WACPClassId)WACPMessages.DATATRANSFER_Status_REPORT_DTR, start).Type
 					!= Device.RequestResult.ResponseType.Ack)
 					throw new IOException("The device did not start the transfer.");
 				doggie.WaitOne();

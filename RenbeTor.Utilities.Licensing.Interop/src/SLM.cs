@@ -246,14 +246,7 @@ namespace RenbeTor.Utilities.Reflection
         /// </summary>
         public static Type? GetType(string typeFullName)
         {
-            try
-            {
-                return GetType(typeFullName, AppDomain.CurrentDomain);
-            }
-            catch
-            {
-                throw;
-            }
+            return GetType(typeFullName, AppDomain.CurrentDomain);
         }
 
         /// <summary>
@@ -262,19 +255,18 @@ namespace RenbeTor.Utilities.Reflection
         /// </summary>
         public static Type? GetType(string typeFullName, AppDomain targetDomain)
         {
-            // Try To Get It Locally First Since It." always shody be faster!
+            // Try to get it locally first, since that should be faster.
             Type? foundType = Type.GetType(typeFullName, false, true);
 
                 //Haven't found the type yet.  Search the App's Base Directory for the dll containing the named type
                 //Search the Base directory plus the configured legacy relative probing path
                 if (foundType == null)
                 {
-                    var tarApp = (from g in targetDomain.GetAssemblies() where !g.GlobalAssemblyCache select g);
-                    var currentAssemblies = tarApp;
+                    var currentAssemblies = (from a in targetDomain.GetAssemblies() where !a.GlobalAssemblyCache select a);
 
                     // Only the types that load are searched, and where more than one assembly
                     // defines the name, the first loaded one gives it.
-                    Assembly? asm = currentAssemblies.Where(la => LoadableTypes(la).Count(NeededType => NeededType.FullName == typeFullName) == 1)
+                    Assembly? asm = currentAssemblies.Where(a => LoadableTypes(a).Count(t => t.FullName == typeFullName) == 1)
                         .FirstOrDefault<Assembly>();
                     if (asm != null)
                         foundType = asm.GetType(typeFullName);
@@ -295,7 +287,7 @@ namespace RenbeTor.Utilities.Reflection
                         IEnumerable<string> currentLocation = currentAssemblies.Select(a => a.FullName);
                         // Assembly FullName is a display name, not a path, so this Except removes
                         // no files and every DLL is tried again.
-                        List<string> remaining = fileInfo.Select(l => l.FullName).Except(currentLocation).ToList();
+                        List<string> remaining = fileInfo.Select(f => f.FullName).Except(currentLocation).ToList();
 
                         //Search the list of dlls to load by name in the name of the type we seek
                         if (remaining.Count > 0)
@@ -306,13 +298,13 @@ namespace RenbeTor.Utilities.Reflection
                                     Assembly upcomingAssembly = Assembly.LoadFrom(remaining[i]);
                                     // Only an exact, single match on FullName counts here; the
                                     // first lookup ignores case, but this one does not.
-                                    if (LoadableTypes(upcomingAssembly).Count(NeededType => NeededType.FullName == typeFullName) == 1)
+                                    if (LoadableTypes(upcomingAssembly).Count(t => t.FullName == typeFullName) == 1)
                                     {
                                         // The assembly is loaded again by display name into the
                                         // default context so the returned type is not in the
                                         // LoadFrom context.
                                         Assembly loadedAssembly = Assembly.Load(upcomingAssembly.FullName);
-                                        foundType = LoadableTypes(loadedAssembly).Single(NeededType => NeededType.FullName == typeFullName);
+                                        foundType = LoadableTypes(loadedAssembly).Single(t => t.FullName == typeFullName);
                                     }
                                 }
                                 catch (BadImageFormatException)

@@ -217,10 +217,10 @@ internal static class Externs
     {
         // HOST_NAME is read on every call, so changing it while the process runs changes which
         // binding the next call takes.
-        string monoenv = Environment.GetEnvironmentVariable("HOST_NAME");
+        string hostName = Environment.GetEnvironmentVariable("HOST_NAME");
         // Only an exact, case-sensitive match of "CVSM6000" takes the raw-pointer path. An unset
         // variable gives null and falls through to the marshaled binding.
-        if ((monoenv != null) && (monoenv == "CVSM6000" ))
+        if ((hostName != null) && (hostName == "CVSM6000" ))
         {
             // PtrToStringAuto reads the pointer in the platform default character set, not as ANSI
             // as the other binding does, so the two paths can decode the same bytes differently.

@@ -68,18 +68,18 @@ namespace System.Threading
 
         public WaitHandle Queue(MethodInvoker task)
         {
-            var handle = new Task {WaitHandle = new ManualResetEvent(false), Action = task};
+            var job = new Task {WaitHandle = new ManualResetEvent(false), Action = task};
             lock (pending)
             {
-                pending.Enqueue(handle);
+                pending.Enqueue(job);
                 wakeFlag.Set();
             }
-            return handle.WaitHandle;
+            return job.WaitHandle;
         }
 
         public WaitHandle Queue(MethodInvoker task, object key)
         {
-            var handle = new Task {WaitHandle = new ManualResetEvent(false), Action = task, Key = key};
+            var job = new Task {WaitHandle = new ManualResetEvent(false), Action = task, Key = key};
             lock (pending)
             {
                 var existing = pending.ToArray();
@@ -93,11 +93,11 @@ namespace System.Threading
                     else
                         item.WaitHandle.Set();
                 }
-                pending.Enqueue(handle);
+                pending.Enqueue(job);
                 wakeFlag.Set();
             }
 
-            return handle.WaitHandle;
+            return job.WaitHandle;
         }
 
         public WaitHandle Queue(Delegate task, params object[] args)

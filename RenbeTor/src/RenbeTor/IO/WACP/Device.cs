@@ -294,13 +294,13 @@ namespace RenbeTor.IO.WACP
 
             this.disconnectEventFiredOnce = true;
             DisconnectEvent handler = this.Disconnected_;
-            WACPDisconnectEvent handler2 = this.DeviceDisconnected_;
+            WACPDisconnectEvent deviceHandler = this.DeviceDisconnected_;
 
             if (handler != null)
                 handler(this);
 
-            if (handler2 != null)
-                handler2(this.baseStack, this);
+            if (deviceHandler != null)
+                deviceHandler(this.baseStack, this);
 
             this.baseStack.InvokeDisconnected(this);
         }
@@ -406,13 +406,13 @@ namespace RenbeTor.IO.WACP
                 LastObjectCRC = 0;
 
             // Handle this bypass termination, if any
-            Device bp = this.bypassRouter;
+            Device router = this.bypassRouter;
             if (MsgClassId == (WACPClassId)(DDS_WACP_CDLL.WACPMessages.CONNECTION_Command_BYPASSTERMINATED)
-             && bp != null)
+             && router != null)
             {
-                bp.bypassEndpoint = null;
-                if (bp.BypassEnded_ != null)
-                    bp.BypassEnded_(bp, this);
+                router.bypassEndpoint = null;
+                if (router.BypassEnded_ != null)
+                    router.BypassEnded_(router, this);
                 // Clean up any existing subscription thread.
                 if (this.SubscriptionThread != null)
                 {
@@ -1306,7 +1306,7 @@ namespace RenbeTor.IO.WACP
                 {
                     Result.Reply = ErrorMsg;
                     Result.Object = RecvObject;
-                    if ((Byte)type == (Byte)DDS_WACP_CDLL.FmERROR.CErrEStd.Species.EsgACK)
+                    if (type == DDS_WACP_CDLL.FmERROR.CErrEStd.Species.EsgACK)
                         Result.Type = Device.RequestResult.ResponseType.Ack;
                     else
                         Result.Type = Device.RequestResult.ResponseType.Nack;
@@ -1443,14 +1443,14 @@ namespace RenbeTor.IO.WACP
         [Obsolete("This method is untested; use at risk.")]
         public void PutFile(string path, byte[] file)
         {
-            TimeSpan Thrity_seconds = new TimeSpan(0, 0, 5);
+            TimeSpan timeout = new TimeSpan(0, 0, 5);
 
             WatchDog doggie = new WatchDog();
             bool success = false;
             CDataTransferFamily.FmDATATRANSFER.CDataTransferCDesc CDesc = GetPutFileConfiguration(path, file);
-            doggie.Start(new TimeSpan(0, 0, 5));
+            doggie.Start(timeout);
 
-            Device.RequestResult tmp;
+            Device.RequestResult response;
 
             Device.MessageEvent replyHandler = delegate(Device sender, WACPClassId MsgClassId, DMOIB Object)
             {
@@ -1484,7 +1484,7 @@ namespace RenbeTor.IO.WACP
                     {
                         // Abort -- no success
                         success = false;
-                        Ack(MsgClassId, (MOIB)Object);
+                        Ack(MsgClassId, Object);
                         doggie.Set();
                         return true;
                     }
@@ -1492,7 +1492,7 @@ namespace RenbeTor.IO.WACP
                     {
                         // End Transmission
                         success = true;
-                        Ack(MsgClassId, (MOIB)Object);
+                        Ack(MsgClassId, Object);
                         doggie.Set();
                         return true;
                     }
@@ -1509,14 +1509,14 @@ namespace RenbeTor.IO.WACP
                 result.Identifier = CDesc.Identifier;
                 result.SeqNumber = 1; //Beginning
 
-                tmp = Request(CDataTransferFamily.WACPMessages.DATATRANSFER_Status_REPORT_DTR,
+                response = Request(CDataTransferFamily.WACPMessages.DATATRANSFER_Status_REPORT_DTR,
                      result,
                      null,
-                     Thrity_seconds);
+                     timeout);
                 doggie.Pet();
 
                 //Make sure we got an initial ACK Response, otherwise we do not have support
-                if (tmp.Type != Device.RequestResult.ResponseType.Ack)
+                if (response.Type != Device.RequestResult.ResponseType.Ack)
                 {
                     throw new NotSupportedException("Error sending file to device.");
                 }
@@ -1544,9 +1544,9 @@ namespace RenbeTor.IO.WACP
         private CDataTransferFamily.FmDATATRANSFER.CDataTransferCDesc GetPutFileConfiguration(string path, byte[] file)
         {
             DDS_WACP_CDLL.FmERROR.CErrEStd pErr;
-            Device.RequestResult tmp;
+            Device.RequestResult response;
             CDataTransferFamily.FmDATATRANSFER.CDataTransferCDesc CDesc = new CDataTransferFamily.FmDATATRANSFER.CDataTransferCDesc();
-            TimeSpan Thrity_seconds = new TimeSpan(0, 0, 5);
+            TimeSpan timeout = new TimeSpan(0, 0, 5);
 
             CFileSysFamily.FmFILESYS.CFileSysPSelector Selector = new CFileSysFamily.FmFILESYS.CFileSysPSelector();
             Selector.PathName = path;
@@ -1559,17 +1559,17 @@ namespace RenbeTor.IO.WACP
             CDesc.WindowSize = 4;
             CDesc.Identifier = (uint)(DateTime.Now.GetHashCode());
 
-            tmp = Request(CDataTransferFamily.WACPMessages.DATATRANSFER_Request_GET_CONFIG,
+            response = Request(CDataTransferFamily.WACPMessages.DATATRANSFER_Request_GET_CONFIG,
                     CDesc,
                     CDataTransferFamily.WACPMessages.DATATRANSFER_Response_PUT_CONFIG,
-                    Thrity_seconds);
+                    timeout);
 
-            if (tmp.Type != Device.RequestResult.ResponseType.Message)
+            if (response.Type != Device.RequestResult.ResponseType.Message)
             {
 
                 try
                 {
-                    pErr = (DDS_WACP_CDLL.FmERROR.CErrEStd)tmp.Object;
+                    pErr = (DDS_WACP_CDLL.FmERROR.CErrEStd)response.Object;
 
                     if (pErr.ErrorCode == (ushort)DDS_WACP_CDLL.FmERROR.CErrEStd.DeviceErrorEnum.EjmSECURITY_VIOLATION)
                     {
@@ -1591,9 +1591,9 @@ namespace RenbeTor.IO.WACP
                 throw new NotSupportedException("Error retrieving file from device.");
             }
 
-            if (tmp.Object != null)
+            if (response.Object != null)
             {
-                CDesc = (CDataTransferFamily.FmDATATRANSFER.CDataTransferCDesc)tmp.Object;
+                CDesc = (CDataTransferFamily.FmDATATRANSFER.CDataTransferCDesc)response.Object;
             }
             else
             {
@@ -1614,10 +1614,10 @@ namespace RenbeTor.IO.WACP
         public byte[] GetFile(string path)
         {
             byte[] file;
-            TimeSpan Thirty_Seconds = new TimeSpan(0, 0, 5);
+            TimeSpan timeout = new TimeSpan(0, 0, 5);
 
             DDS_WACP_CDLL.FmERROR.CErrEStd pErr;
-            Device.RequestResult tmp;
+            Device.RequestResult response;
             CDataTransferFamily.FmDATATRANSFER.CDataTransferCDesc CDesc = new CDataTransferFamily.FmDATATRANSFER.CDataTransferCDesc();
 
             CFileSysFamily.FmFILESYS.CFileSysPSelector Selector = new CFileSysFamily.FmFILESYS.CFileSysPSelector();
@@ -1627,16 +1627,16 @@ namespace RenbeTor.IO.WACP
             CDesc.Role = CDataTransferFamily.FmDATATRANSFER.CDataTransferCDesc.RoleEnum.DATA_RECIPIENT;
             CDesc.Descriptor = new DMOIB[] { Selector };
 
-            tmp = Request(CDataTransferFamily.WACPMessages.DATATRANSFER_Request_GET_CONFIG,
+            response = Request(CDataTransferFamily.WACPMessages.DATATRANSFER_Request_GET_CONFIG,
                 CDesc,
                 CDataTransferFamily.WACPMessages.DATATRANSFER_Response_PUT_CONFIG,
-                Thirty_Seconds);
+                timeout);
 
-            if (tmp.Type != Device.RequestResult.ResponseType.Message)
+            if (response.Type != Device.RequestResult.ResponseType.Message)
             {
                 try
                 {
-                    pErr = (DDS_WACP_CDLL.FmERROR.CErrEStd)tmp.Object;
+                    pErr = (DDS_WACP_CDLL.FmERROR.CErrEStd)response.Object;
 
                     if (pErr.ErrorCode == (ushort)DDS_WACP_CDLL.FmERROR.CErrEStd.DeviceErrorEnum.EjmSECURITY_VIOLATION)
                     {
@@ -1658,9 +1658,9 @@ namespace RenbeTor.IO.WACP
                 throw new NotSupportedException("Error retrieving file from device.");
             }
 
-            if (tmp.Object != null)
+            if (response.Object != null)
             {
-                CDesc = (CDataTransferFamily.FmDATATRANSFER.CDataTransferCDesc)tmp.Object;
+                CDesc = (CDataTransferFamily.FmDATATRANSFER.CDataTransferCDesc)response.Object;
             }
             else
             {
@@ -1674,13 +1674,13 @@ namespace RenbeTor.IO.WACP
             param.Identifier = CDesc.Identifier;
             param.SeqNumber = 1;
 
-            tmp = Request(CDataTransferFamily.WACPMessages.DATATRANSFER_Status_REPORT_DTR,
+            response = Request(CDataTransferFamily.WACPMessages.DATATRANSFER_Status_REPORT_DTR,
                 param,
                 null,
-                Thirty_Seconds);
+                timeout);
 
             //Make sure we got an initial ACK Response, otherwise we do not have support
-            if (tmp.Type != Device.RequestResult.ResponseType.Ack)
+            if (response.Type != Device.RequestResult.ResponseType.Ack)
             {
                 throw new NotSupportedException("Error retrieving file from device.");
             }
@@ -1690,18 +1690,18 @@ namespace RenbeTor.IO.WACP
             {
                 param.Data = new byte[] { };
 
-                tmp = Request(CDataTransferFamily.WACPMessages.DATATRANSFER_Request_GET_DATA,
+                response = Request(CDataTransferFamily.WACPMessages.DATATRANSFER_Request_GET_DATA,
                     param,
                     CDataTransferFamily.WACPMessages.DATATRANSFER_Response_PUT_DATA,
-                    Thirty_Seconds);
+                    timeout);
 
                 // A timeout or NACK carries no data.
-                if (tmp.Type != Device.RequestResult.ResponseType.Message)
+                if (response.Type != Device.RequestResult.ResponseType.Message)
                 {
                     throw new NotSupportedException("Error retrieving file from device.");
                 }
 
-                param = (CDataTransferFamily.FmDATATRANSFER.CDataTransferDExtStd) tmp.Object;
+                param = (CDataTransferFamily.FmDATATRANSFER.CDataTransferDExtStd) response.Object;
 
                 if (param.Data.Length > 0)
                 {
@@ -1717,13 +1717,13 @@ namespace RenbeTor.IO.WACP
 
             param.Data = new byte[] { };
 
-            tmp = Request(CDataTransferFamily.WACPMessages.DATATRANSFER_Status_REPORT_DTC,
+            response = Request(CDataTransferFamily.WACPMessages.DATATRANSFER_Status_REPORT_DTC,
                     param,
                     null,
-                    Thirty_Seconds);
+                    timeout);
 
             //Make sure we got an ACK Response, otherwise we do not have support
-            if (tmp.Type != Device.RequestResult.ResponseType.Ack)
+            if (response.Type != Device.RequestResult.ResponseType.Ack)
             {
                 throw new NotSupportedException("Error retrieving file from device.");
             }
@@ -1783,16 +1783,16 @@ namespace RenbeTor.IO.WACP
                 throw new NotSupportedException("The device did not understand the request.");
 
             // Parse the list in to an array
-            DDS_WACP_CDLL.FmCONNECTION.CConDExtLst List = (DDS_WACP_CDLL.FmCONNECTION.CConDExtLst)r.Object;
-            List<DDS_WACP_CDLL.FmCONNECTION.CConDStd> v = new List<DDS_WACP_CDLL.FmCONNECTION.CConDStd>();
+            DDS_WACP_CDLL.FmCONNECTION.CConDExtLst connections = (DDS_WACP_CDLL.FmCONNECTION.CConDExtLst)r.Object;
+            List<DDS_WACP_CDLL.FmCONNECTION.CConDStd> entries = new List<DDS_WACP_CDLL.FmCONNECTION.CConDStd>();
 
-            foreach (DMOIB o in List.ConnectionList)
+            foreach (DMOIB o in connections.ConnectionList)
             {
-                DDS_WACP_CDLL.FmCONNECTION.CConDStd Entry = (DDS_WACP_CDLL.FmCONNECTION.CConDStd)o;
-                v.Add(Entry);
+                DDS_WACP_CDLL.FmCONNECTION.CConDStd entry = (DDS_WACP_CDLL.FmCONNECTION.CConDStd)o;
+                entries.Add(entry);
             }
 
-            return v.ToArray();
+            return entries.ToArray();
         }
 
         private Device bypassEndpoint;
@@ -1883,16 +1883,16 @@ namespace RenbeTor.IO.WACP
                 }
             }
 
-            Device rtr = this.bypassRouter;
+            Device router = this.bypassRouter;
             // Close any active bypass
-            if (rtr != null)
+            if (router != null)
             {
                 this.Send(DDS_WACP_CDLL.WACPMessages.CONNECTION_Command_ENDBYPASS, null);
                 this.hDevice = IntPtr.Zero;
-                rtr.bypassEndpoint = null;
+                router.bypassEndpoint = null;
                 this.bypassRouter = null;
-                if (rtr.BypassEnded_ != null)
-                    rtr.BypassEnded_(rtr, this);
+                if (router.BypassEnded_ != null)
+                    router.BypassEnded_(router, this);
             }
             else
             {

@@ -36,9 +36,9 @@ namespace RenbeTor.IO.WACP
         internal override void Start(WACPStack stack)
         {
             // Read again on every Start.
-            string monoenv = Environment.GetEnvironmentVariable("HOST_NAME");
+            string hostName = Environment.GetEnvironmentVariable("HOST_NAME");
             
-            if ((monoenv != null) && (monoenv == "CVSM6000" ))
+            if ((hostName != null) && (hostName == "CVSM6000" ))
             {
                 // Only this host name enables the local path.
                 cvsm = true;

@@ -57,17 +57,17 @@ namespace RenbeTor.IO.WACP
         {
             if (ClassMatch == MatchMode.All)
             {
-                foreach (KeyValuePair<string, WACPClassId> wi in Support.GetAllMessages())
-                    if (Class == wi.Value)
-                        return Class.ToString() + " - " + wi.Key;
+                foreach (KeyValuePair<string, WACPClassId> message in Support.GetAllMessages())
+                    if (Class == message.Value)
+                        return Class.ToString() + " - " + message.Key;
             }
-            string rSz = "";
-            if ((ClassMatch & MatchMode.Family) == MatchMode.Family) rSz += Class.Family.ToString(); else rSz += "*";
-            rSz += "/";
-            if ((ClassMatch & MatchMode.Genus) == MatchMode.Genus) rSz += Class.Genus.ToString(); else rSz += "*";
-            rSz += "/";
-            if ((ClassMatch & MatchMode.Species) == MatchMode.Species) rSz += Class.Species.ToString(); else rSz += "*";
-            return rSz;
+            string text = "";
+            if ((ClassMatch & MatchMode.Family) == MatchMode.Family) text += Class.Family.ToString(); else text += "*";
+            text += "/";
+            if ((ClassMatch & MatchMode.Genus) == MatchMode.Genus) text += Class.Genus.ToString(); else text += "*";
+            text += "/";
+            if ((ClassMatch & MatchMode.Species) == MatchMode.Species) text += Class.Species.ToString(); else text += "*";
+            return text;
         }
         public bool Matches(WACPClassId MsgClassId)
         {

@@ -427,12 +427,12 @@ namespace RenbeTor.IO.WACP
 			{
 				// The reason stays null when there is no buffer or it cannot be parsed. Shutdown
 				// runs in either case.
-				DDS_WACP_CDLL.FmCONNECTION.CConDDescriptor DisconectReason = null;
+				DDS_WACP_CDLL.FmCONNECTION.CConDDescriptor reason = null;
 				if (pBuffer != IntPtr.Zero)
 				{
 					try
 					{
-						DisconectReason = (DDS_WACP_CDLL.FmCONNECTION.CConDDescriptor)
+						reason = (DDS_WACP_CDLL.FmCONNECTION.CConDDescriptor)
 							MOIB.CreateFromPointer(pBuffer, false);
 					}
 					catch
@@ -441,7 +441,7 @@ namespace RenbeTor.IO.WACP
 					}
 				}
 
-				d.Shutdown(DisconectReason);
+				d.Shutdown(reason);
 				return 1;
 			}
 

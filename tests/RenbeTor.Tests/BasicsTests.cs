@@ -11,7 +11,7 @@ using Xunit;
 
 namespace RenbeTor.Tests
 {
-    /// <summary>Jobs that need no stand-in: class ids, Worker, WatchDog, the licensing parts.</summary>
+    /// <summary>What needs no stand-in: class ids, Worker, WatchDog, the licensing parts.</summary>
     public class BasicsTests
     {
         [Fact]

@@ -266,7 +266,7 @@ namespace RenbeTor.IO.WACP
         {
             // Resources are grouped by name without extension, so "x.bst" and "x.bsts" load into
             // the same table.
-            Dictionary<string, StringTable> stl = new Dictionary<string, StringTable>();
+            Dictionary<string, StringTable> tables = new Dictionary<string, StringTable>();
 
             // Every resource is scanned twice: once for strings, then once for links.
             string[] files = asm.GetManifestResourceNames();
@@ -278,9 +278,9 @@ namespace RenbeTor.IO.WACP
                 {
                     // Strips ".bst", which is 4 characters; "abc.bst" gives the tag "abc".
                     string tag = s.Substring(0, s.Length - 4);
-                    if (!stl.ContainsKey(tag))
-                        stl.Add(tag, new StringTable(tag));
-                    stl[tag].LoadStringTable(GetBytes(asm, s));
+                    if (!tables.ContainsKey(tag))
+                        tables.Add(tag, new StringTable(tag));
+                    tables[tag].LoadStringTable(GetBytes(asm, s));
                 }
 
                 // ".bst" is not a suffix of ".bsts", so each resource matches at most one of these
@@ -289,9 +289,9 @@ namespace RenbeTor.IO.WACP
                 {
                     // Strips ".bsts", which is 5 characters.
                     string tag = s.Substring(0, s.Length - 5);
-                    if (!stl.ContainsKey(tag))
-                        stl.Add(tag, new StringTable(tag));
-                    stl[tag].LoadStringTables(GetBytes(asm, s));
+                    if (!tables.ContainsKey(tag))
+                        tables.Add(tag, new StringTable(tag));
+                    tables[tag].LoadStringTables(GetBytes(asm, s));
                 }
             }
 
@@ -303,7 +303,7 @@ namespace RenbeTor.IO.WACP
                 {
                     // Link tables are not associated with a language,
                     // and thus should be loaded into all string tables.
-                    foreach (StringTable st in stl.Values)
+                    foreach (StringTable st in tables.Values)
                         st.LoadLinkTable(GetBytes(asm, s));
                 }
 
@@ -311,13 +311,13 @@ namespace RenbeTor.IO.WACP
                 // ignored.
                 if (s.ToLower().EndsWith(".blts"))
                 {
-                    foreach (StringTable st in stl.Values)
+                    foreach (StringTable st in tables.Values)
                         st.LoadLinkTables(GetBytes(asm, s));
                 }
             }
 
             // The array order follows the dictionary and is not guaranteed.
-            return new List<StringTable>(stl.Values).ToArray();
+            return new List<StringTable>(tables.Values).ToArray();
         }
 
         private static byte[] GetBytes(Assembly a, string fn)
